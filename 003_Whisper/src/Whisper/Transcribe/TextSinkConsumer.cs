@@ -1,0 +1,49 @@
+using System.Collections.Generic;
+using EngineCommon;
+using EngineCommon.Audio;
+using EngineCommon.Progress;
+
+namespace Whisper.Transcribe;
+
+/// <summary>
+/// Adapts the engine's interop callbacks to an iTextSink, turning numeric language ids and raw tick
+/// values into view-model types.
+/// </summary>
+public sealed class TextSinkConsumer : iTextSinkInterop
+{
+    private readonly iTextSink sink;
+    private readonly iTextProgressSink? progress;
+    private readonly List<Segment> segments;
+
+    public TextSinkConsumer(iTextSink sink)
+    {
+        this.sink = sink;
+        // Null when the sink does not report progress; the file and window callbacks are then
+        // dropped.
+        progress = sink as iTextProgressSink;
+        segments = new List<Segment>();
+    }
+
+    bool iTextSinkInterop.shouldCancel()
+        => sink.shouldCancel();
+
+    void iTextSinkInterop.onAudioInfo(in AudioTrackInterop trackInterop, iFileProgress fileProgress)
+    {
+        sink.onAudioInfo(trackInterop.createTrack(), fileProgress);
+    }
+
+    void iTextSinkInterop.onSpokenLanguage(uint id, string name)
+    {
+        string lang = WhisperUtils.languageId(id);
+        sink.onSpokenLanguage(lang, name);
+    }
+
+    void iTextSinkInterop.onFileBegin(long duration)
+        => progress?.onFileBegin(new(duration));
+
+    void iTextSinkInterop.onWindowBegin(long begin, long end)
+        => progress?.onWindowBegin(new(begin), new(end));
+
+    void iTextSinkInterop.onWindowEnd(long end)
+        => progress?.onWindowEnd(new(end));
+}

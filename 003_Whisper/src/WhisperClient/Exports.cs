@@ -1,0 +1,13 @@
+using ComLight;
+
+namespace WhisperClient;
+
+/// <summary>
+/// Aliases for marshal direction: impl is called from managed code, callback is called back into
+/// it.
+/// </summary>
+static class Exports
+	{
+	public const eMarshalDirection impl = eMarshalDirection.forward;
+	public const eMarshalDirection callback = eMarshalDirection.reverse;
+	}
