@@ -43,6 +43,8 @@ public sealed class MainWindowVM: PropertyChangedBase
 		crashDumps.Clear();
 		foreach(var i in updatedList)
 			crashDumps.Add(i);
+		visListingFiles = Visibility.Collapsed;
+		notifyChanged(dispatcher, nameof(visListingFiles));
 	}
 
 	private IEnumerable<CrashDumpVM> loadNew()

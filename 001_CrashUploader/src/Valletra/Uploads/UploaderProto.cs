@@ -12,4 +12,8 @@ internal static class UploaderProto
 	internal const int uploadRequest = 136;
 	internal const int uploadResponseHeader = 58;
 	internal const int chunkRequestHeader = 124;
+	/// <summary>
+	/// 32-byte hash, ChunkResponse id, int64 offset the server has stored; negative means refused.
+	/// </summary>
+	internal const int chunkResponse = 56;
 }
