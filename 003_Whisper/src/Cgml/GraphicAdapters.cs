@@ -35,6 +35,14 @@ public enum eGpuVendor : ushort
 }
 
 /// <summary>
+/// Optional GPU features reported by the backend, as raw bits.
+/// </summary>
+[System.Flags]
+public enum eOptionalFeatures : uint
+{
+}
+
+/// <summary>
 /// Unknown is zero, the value for a zeroed struct.
 /// </summary>
 public enum eGpuType : byte

@@ -171,6 +171,7 @@ namespace EngineCommon
         public static Task<PackedCrashDumps> compressCrashDumps()
         {
             var tcs = new TaskCompletionSource<PackedCrashDumps>();
+            GCHandle keepAlive = default;
             // Completion arrives through this callback. Negative HRESULTs fault the task, and
             // TrySet calls never throw if completion is reported twice.
             pfnCompressedDumps pfn = (int hr, in PackedCrashDumps pcd, System.IntPtr pv) =>
@@ -179,11 +180,24 @@ namespace EngineCommon
                     tcs.TrySetException(Marshal.GetExceptionForHR(hr)!);
                 else
                     tcs.TrySetResult(pcd);
-                GC.KeepAlive(tcs);
+                if (keepAlive.IsAllocated)
+                    keepAlive.Free();
                 return 0;
             };
-            // A failure to start throws here synchronously, not through the returned task.
-            AotConventions.throwForHR(impl.compressCrashDumps(pfn, 0));
+            // The engine calls back after this method returns, so the delegate stays rooted until
+            // then.
+            keepAlive = GCHandle.Alloc(pfn);
+            try
+            {
+                // A failure to start throws here synchronously, not through the returned task.
+                AotConventions.throwForHR(impl.compressCrashDumps(pfn, 0));
+            }
+            catch
+            {
+                if (keepAlive.IsAllocated)
+                    keepAlive.Free();
+                throw;
+            }
             return tcs.Task;
         }
     }

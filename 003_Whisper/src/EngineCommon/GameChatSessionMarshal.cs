@@ -23,4 +23,25 @@ namespace EngineCommon
         }
         internal static readonly System.Guid s_iid = new System.Guid("2804ba8a-3d8e-4fe6-b9db-36b2e97cd230");
     }
+
+    /// <summary>
+    /// A running game chat session, implemented natively; disposing it ends the session.
+    /// </summary>
+    [ComLight.ComInterface("2804ba8a-3d8e-4fe6-b9db-36b2e97cd230", Exports.impl)]
+    public interface iGameChatSession : System.IDisposable
+    {
+    }
+
+    internal sealed class iGameChatSession_proxy : ComLight.RuntimeClass, iGameChatSession
+    {
+        internal static iGameChatSession create(System.IntPtr nativePointer, bool attach)
+        {
+            return new iGameChatSession_proxy(nativePointer, readVirtualTable(nativePointer, 0), attach);
+        }
+
+        iGameChatSession_proxy(System.IntPtr nativePointer, System.IntPtr[] vtbl, bool attach)
+            : base(nativePointer, vtbl, attach, GameChatSessionMarshal.s_iid)
+        {
+        }
+    }
 }

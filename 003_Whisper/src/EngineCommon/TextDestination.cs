@@ -114,6 +114,32 @@ namespace EngineCommon
         }
     }
 
+    sealed class SubRipWriter : TextWriterBase
+    {
+        // Cues are numbered from 1.
+        int counter = 0;
+
+        public SubRipWriter(string path) : base(path, bom: true)
+        {
+        }
+
+        protected override void
+        addSegment(iTextSegment seg)
+        {
+            if(seg.isTextEmpty)
+                return;
+
+            counter++;
+            writer.WriteLine(counter);
+            printTime(seg.start, comma: true);
+            writer.Write(" --> ");
+            printTime(seg.end, comma: true);
+            writer.WriteLine();
+            writer.WriteLine(seg.segmentText);
+            writer.WriteLine();
+        }
+    }
+
     sealed class WebVTTWriter : TextWriterBase
     {
         // https://www.w3.org/TR/webvtt1/

@@ -38,7 +38,7 @@ namespace EngineCommon
             else
                 key.deleteValue(Names.sm);
 
-            if(options.adapterType != Options.GraphicsAdapterType.Default)
+            if(options.adapterType != Options.GraphicsAdapterType.Auto)
                 key.setDword("adapterType", (byte)options.adapterType);
             else key.deleteValue("adapterType");
 
@@ -74,7 +74,7 @@ namespace EngineCommon
             key.deleteValue(nameBackend);
             key.deleteValue(Names.sm);
 
-            if(adapterType != Options.GraphicsAdapterType.Default)
+            if(adapterType != Options.GraphicsAdapterType.Auto)
                 key.setDword("adapterType", (byte)adapterType);
             else key.deleteValue("adapterType");
 

@@ -6,7 +6,7 @@ using System.Runtime.InteropServices;
 namespace EngineCommon;
 
 // to commerate the valid graphics adapters we will/might us
-[ComInterface("d85d70b3-4def-4bfb-9d3e-7e1b58500240", eMarshalDirection.toNative)]
+[ComInterface("d85d70b3-4def-4bfb-9d3e-7e1b58500240", eMarshalDirection.ToNative)]
 public interface iGraphicAdaptersSink
 {
     /// <summary>

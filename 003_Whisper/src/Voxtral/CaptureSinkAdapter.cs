@@ -1,6 +1,5 @@
 using System;
 using System.Numerics;
-using Whisper.EngineConfig;
 using EngineCommon;
 using System.Runtime.CompilerServices;
 

@@ -61,6 +61,25 @@ namespace Voxtral
 		Segments = 1 << 5,
     }
     /// <summary>
+    /// VoxtralFileOptions.fileFlags
+    /// </summary>
+    [Flags]
+    public enum VoxtralFileFlags : uint
+    {
+        /// <summary>
+        /// Words come with their WordMetadata.
+        /// </summary>
+        UseWordMetadata = 1 << 0,
+    }
+    /// <summary>
+    /// VoxtralCommonOptions.tokenFilter; only "no filter" is known to managed code.
+    /// </summary>
+    public enum ScriptFilter : byte
+    {
+        [Description("None")]
+        None = 0,
+    }
+    /// <summary>
     /// Values are step counts; at 20 ms per step 32 gives 0.64 seconds and 256 gives 5.12.
     /// </summary>
     public enum VoxtralLatency : ushort

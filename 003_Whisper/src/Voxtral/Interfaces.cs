@@ -175,4 +175,57 @@ namespace Voxtral
         void progressAudio(TimeSpan completed);
         void progressLanguage(TimeSpan completed);
     }
+
+    /// <summary>
+    /// A loaded Voxtral model, implemented natively.
+    /// </summary>
+    [ComInterface("1091f530-26d6-474c-a465-29a5b7f07fbf", Exports.impl)]
+    public interface iVoxtralTranscribe : IDisposable
+    {
+        /// <summary>
+        /// Blocks until the file is done or the sink cancels.
+        /// </summary>
+        void transcribeFile(ref VoxtralFileOptions options, iTextSinkInterop2 sink,
+            [MarshalAs(UnmanagedType.LPWStr)] string path);
+        /// <summary>
+        /// Returns the file duration in TimeSpan ticks; pfn receives the audio tracks during the call.
+        /// </summary>
+        [RetValIndex(0)] long audioFileInfo([MarshalAs(UnmanagedType.LPWStr)] string path, pfnAudioTracks pfn, IntPtr pv);
+        [RetValIndex(0)] EngineCommon.Stats.iPerformanceStats getPerformanceStats();
+    }
+    internal static class iVoxtralTranscribe_native
+    {
+        [UnmanagedFunctionPointer(CallingConvention.StdCall)]
+        public unsafe delegate int transcribeFile(IntPtr pThis, ref VoxtralFileOptions options, IntPtr sink,
+            [MarshalAs(UnmanagedType.LPWStr)] string path);
+
+        [UnmanagedFunctionPointer(CallingConvention.StdCall)]
+        public unsafe delegate int audioFileInfo(IntPtr pThis, out long _RetVal, [MarshalAs(UnmanagedType.LPWStr)] string path,
+            [MarshalAs(UnmanagedType.FunctionPtr)] pfnAudioTracks pfn, IntPtr pv);
+
+        [UnmanagedFunctionPointer(CallingConvention.StdCall)]
+        public unsafe delegate int getPerformanceStats(IntPtr pThis, out IntPtr _RetVal);
+    }
+
+    /// <summary>
+    /// Voice chat sink, implemented in managed code and called by the engine.
+    /// </summary>
+    [ComInterface("cd7286a2-4f2f-4c9e-a018-bd507abb0cc2", Exports.callback)]
+    public interface iVoxtralChatSink
+    {
+        void stateChanged(EngineCommon.eGameChatState newState, [MarshalAs(UnmanagedType.LPWStr)] string why);
+        void onNewText(in GameChatWindowInterop metadata, [MarshalAs(UnmanagedType.LPWStr)] string text);
+        void onNewToken();
+    }
+    internal static class iVoxtralChatSink_native
+    {
+        [UnmanagedFunctionPointer(CallingConvention.StdCall)]
+        public unsafe delegate int stateChanged(IntPtr pThis, EngineCommon.eGameChatState newState, [MarshalAs(UnmanagedType.LPWStr)] string why);
+
+        [UnmanagedFunctionPointer(CallingConvention.StdCall)]
+        public unsafe delegate int onNewText(IntPtr pThis, in GameChatWindowInterop metadata, [MarshalAs(UnmanagedType.LPWStr)] string text);
+
+        [UnmanagedFunctionPointer(CallingConvention.StdCall)]
+        public unsafe delegate int onNewToken(IntPtr pThis);
+    }
 }

@@ -1,6 +1,5 @@
 using System;
 using System.Numerics;
-using Whisper.EngineConfig;
 using EngineCommon;
 using EngineCommon.Audio;
 using EngineCommon.Progress;
@@ -67,6 +66,15 @@ namespace Voxtral
             {
                 // A managed track object is built from the interop struct before the sink sees it.
                 sink.onAudioInfo(audioTrack.createTrack(), fileProgress);
+            }
+
+            int iTextSinkInterop2.selectAudioTrack(nint tracks, int tracksCount)
+            {
+                var span = new ReadOnlySpan<AudioTrackInterop>((void*)checked((nuint)tracks), tracksCount);
+                var arr = new iAudioTrack[tracksCount];
+                for (int i = 0; i < tracksCount; i++)
+                    arr[i] = span[i].createTrack();
+                return sink.selectAudioTrack(arr);
             }
 
             void iTextSinkInterop2.onFileBegin(long duration)

@@ -2,6 +2,7 @@ using ComLight;
 using EngineCommon;
 using System;
 using System.Collections.Generic;
+using System.Runtime.InteropServices;
 
 namespace Whisper;
 
@@ -17,7 +18,7 @@ public enum eKeyModifiers : uint
 	Win = 8
 	}
 
-[ComInterface ("29558d49-2032-47e4-b024-e7b5210a7f0d", eMarshalDirection.reverse)]
+[ComInterface ("29558d49-2032-47e4-b024-e7b5210a7f0d", eMarshalDirection.ToNative)]
 public partial interface iCaptureSink
 	{
 	/// <summary>
@@ -43,6 +44,27 @@ public partial interface iCaptureSink
 	/// </summary>
 	[RetValIndex(0)]
 	Capture.iLiveTokensFilter liveFilter ();
+	}
+
+/// <summary>
+/// Native vtable slots of iCaptureSink after IUnknown, in CaptureSinkMarshal's order.
+/// </summary>
+internal static class iCaptureSink_native
+	{
+	[UnmanagedFunctionPointer (CallingConvention.StdCall)]
+	public delegate int shouldCancel (IntPtr pThis);
+	[UnmanagedFunctionPointer (CallingConvention.StdCall)]
+	public delegate int onNewText (IntPtr pThis, in LiveCapturePointers pointers);
+	[UnmanagedFunctionPointer (CallingConvention.StdCall)]
+	public delegate int onVoiceActivity (IntPtr pThis, ulong bitmap);
+	[UnmanagedFunctionPointer (CallingConvention.StdCall)]
+	public delegate int latencyInfo (IntPtr pThis, in LatencyInfo info);
+	[UnmanagedFunctionPointer (CallingConvention.StdCall)]
+	public delegate int gpuUtilisation (IntPtr pThis, float percentage);
+	[UnmanagedFunctionPointer (CallingConvention.StdCall)]
+	public delegate int transcribeTime (IntPtr pThis, long ticks);
+	[UnmanagedFunctionPointer (CallingConvention.StdCall)]
+	public delegate int liveFilter (IntPtr pThis, out nint _RetVal);
 	}
 
 public interface iDictationHotkeyWindow { object window { get; } }

@@ -23,6 +23,11 @@ namespace Whisper {
 			m_latency = latency.Ticks;
 			this.status = status;
 		}
+
+		internal LatencyInfo(in LatencyInfo that) {
+			m_latency = that.m_latency;
+			status = that.status;
+		}
 		#endregion
 	}
 }

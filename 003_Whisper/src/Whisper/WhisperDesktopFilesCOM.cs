@@ -15,7 +15,7 @@ namespace Whisper;
 public delegate int pfnSupportedLanguage([MarshalAs (LPWStr)] string id, [MarshalAs (LPWStr)] string name, nint pv);
 
 
-[ComInterface ("1f9e61c5-8b86-4b5c-915a-d898f6db051c", eMarshalDirection.reverse)]
+[ComInterface ("1f9e61c5-8b86-4b5c-915a-d898f6db051c", eMarshalDirection.ToNative)]
 public partial interface iTextSinkInterop
 	{
 	/// <summary>
@@ -45,4 +45,27 @@ public partial interface iTextSinkInterop
 	void onFileBegin (long duration);
 	void onWindowBegin (long begin, long end);
 	void onWindowEnd (long end);
+	}
+
+/// <summary>
+/// Native vtable slots of iTextSinkInterop after IUnknown, in TextSinkInteropMarshal's order.
+/// </summary>
+internal static class iTextSinkInterop_native
+	{
+	[UnmanagedFunctionPointer (CallingConvention.StdCall)]
+	public delegate int shouldCancel (IntPtr pThis);
+	[UnmanagedFunctionPointer (CallingConvention.StdCall)]
+	public delegate int onNewText (IntPtr pThis, nint segments, int segmentsCount);
+	[UnmanagedFunctionPointer (CallingConvention.StdCall)]
+	public delegate int onAudioInfo (IntPtr pThis, in AudioTrackInterop audioTrack, nint fileProgress);
+	[UnmanagedFunctionPointer (CallingConvention.StdCall)]
+	public delegate int onSpokenLanguage (IntPtr pThis, uint id, [MarshalAs (LPWStr)] string name);
+	[UnmanagedFunctionPointer (CallingConvention.StdCall)]
+	public delegate int selectAudioTrack (IntPtr pThis, out int _RetVal, nint tracks, int tracksCount);
+	[UnmanagedFunctionPointer (CallingConvention.StdCall)]
+	public delegate int onFileBegin (IntPtr pThis, long duration);
+	[UnmanagedFunctionPointer (CallingConvention.StdCall)]
+	public delegate int onWindowBegin (IntPtr pThis, long begin, long end);
+	[UnmanagedFunctionPointer (CallingConvention.StdCall)]
+	public delegate int onWindowEnd (IntPtr pThis, long end);
 	}

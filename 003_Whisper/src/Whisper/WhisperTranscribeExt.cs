@@ -80,6 +80,15 @@ namespace Whisper
 			return al.arr;
 		}
 
+		/// <summary>
+		/// The capture devices as the options views list them; empty when the engine reports none.
+		/// </summary>
+		public static CaptureSourceItem[] captureSources ( this iWhisperTranscribe wt )
+		{
+			CaptureDevice[] devices = wt.listCaptureDevices() ?? Array.Empty<CaptureDevice>();
+			return Array.ConvertAll(devices, d => new CaptureSourceItem(in d));
+		}
+
 		public static unsafe void transcribeFile ( this iWhisperTranscribe wt, in InputFileOptions fileOptions, string path, iTextSink sinkManaged, TranscribeOptions options )
 		{
 			var sink = new TextSinkConsumer(sinkManaged);

@@ -8,6 +8,6 @@ namespace WhisperClient;
 /// </summary>
 static class Exports
 	{
-	public const eMarshalDirection impl = eMarshalDirection.forward;
-	public const eMarshalDirection callback = eMarshalDirection.reverse;
+	public const eMarshalDirection impl = eMarshalDirection.ToManaged;
+	public const eMarshalDirection callback = eMarshalDirection.ToNative;
 	}

@@ -17,7 +17,7 @@ public enum CaptureDeviceRole : byte
     Multimedia = 1 << 2,
 }
 
-[ComInterface("6472928e-55c8-470b-9532-987604fef079", eMarshalDirection.toNative)]
+[ComInterface("6472928e-55c8-470b-9532-987604fef079", eMarshalDirection.ToNative)]
 public interface iCaptureDeviceSink
 {
     /// <summary>

@@ -43,7 +43,7 @@ public static class AudioTrackExt
         {
             // Rounded to one decimal place, e.g. 44100 gives 44.1 and 22050 gives 22.1.
             double userKHz = track.sampleRate / 1000.0;
-            userKHz = System.Math.Round(userKHz * 10) / 10.0;
+            userKHz = System.Math.Round(userKHz * 10, System.MidpointRounding.AwayFromZero) / 10.0;
             sb.AppendFormat("{0} kHz ", userKHz);
         }
 

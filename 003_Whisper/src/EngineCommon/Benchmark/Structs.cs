@@ -13,6 +13,12 @@ namespace EngineCommon.Benchmark
         public readonly GpuInformation info;
     }
     /// <summary>
+    /// One test of a benchmark; opaque, as managed code only passes it on.
+    /// </summary>
+    public readonly struct BenchmarkTest
+    {
+    }
+    /// <summary>
     /// Values are stored as a byte and shared with native code; keep the numbering when adding
     /// members.
     /// </summary>

@@ -48,7 +48,7 @@ namespace EngineCommon.ViewModels
         private static BackendCapsInfo queryCaps(in BackendCapsKey key)
         {
             var caps = EngineFactory.backendCapsQuery(in key);
-            var shaderModels = ShaderModelItem.createItems(caps.shaderModels, dictItems);
+            var shaderModels = ShaderModelItem.createItems(caps.shaderModels.models(), dictItems);
             return new BackendCapsInfo(in caps, shaderModels);
         }
 

@@ -1,4 +1,5 @@
 using System;
+using System.Text;
 
 namespace EngineCommon.ViewModels;
 
@@ -35,5 +36,31 @@ internal static class CommaLineSplit
                 found = loc;
             }
         }
+    }
+
+    /// <summary>
+    /// Breaks the text of sb from lineStart into pieces after the commas nearest to even cut
+    /// points, replacing the space after each comma. False, with sb unchanged, when a cut finds no
+    /// comma or shares one with another cut.
+    /// </summary>
+    public static bool split(StringBuilder sb, int lineStart, int pieces)
+    {
+        var cuts = new SplitInfo[pieces - 1];
+        for (int i = 0; i < cuts.Length; i++)
+            cuts[i] = new SplitInfo(lineStart, sb.Length - lineStart, pieces, i);
+        for (int loc = lineStart + 1; loc < sb.Length; loc++)
+            if (sb[loc] == ' ' && sb[loc - 1] == ',')
+                for (int i = 0; i < cuts.Length; i++)
+                    cuts[i].update(loc);
+        int prev = -1;
+        foreach (var cut in cuts)
+        {
+            if (cut.found <= prev)
+                return false;
+            prev = cut.found;
+        }
+        foreach (var cut in cuts)
+            sb[cut.found] = '\n';
+        return true;
     }
 }

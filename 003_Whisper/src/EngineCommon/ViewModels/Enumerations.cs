@@ -15,8 +15,10 @@ namespace EngineCommon.ViewModels {
     /// </summary>
     public enum DebugLogSetup : byte
     {
+        [Description("Default")]
+        Default = 0,
         [Description("Disabled")]
-        Disabled = 0,
+        Disabled,
         [Description("Enabled")]
         Enabled,
         [Description("With profiler")]

@@ -58,7 +58,6 @@ public sealed class GpuComputePrefsVM: PropertyChangedBase, iGpuPrefsView {
 			prefsReset.setAdapter(ga);
 			nvAftermath.setAdapter(ga);
 		}
-		perfMode.reset(options.performanceMode);
 		var at = m_adapterTypeItems.FirstOrDefault(i => i.value==options.adapterType);
 		if( at!=null )
 			adapterType = at;
@@ -67,6 +66,8 @@ public sealed class GpuComputePrefsVM: PropertyChangedBase, iGpuPrefsView {
 		if( !options.configValid )
 			options.config = prefsReset.getDefault();
 		resetValues(options.config);
+		// After resetValues, which returns the performance mode to Balanced.
+		perfMode.reset(options.performanceMode);
 	}
 
 	GraphicAdapterItem? selectAdapter(string? pref) {

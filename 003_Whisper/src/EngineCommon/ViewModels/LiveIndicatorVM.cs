@@ -39,7 +39,7 @@ namespace EngineCommon.ViewModels {
             long ms = Net4Compat.tickCount64;
             bool raise;
 
-            if ( status != eLiveIndicatorStatus.None ) {
+            if ( status != eLiveIndicatorStatus.Idle ) {
                 // Calls between blinks change nothing and queue nothing, so postUpdate can be
                 // called often at little cost.
                 raise = ms >= nextBlink;

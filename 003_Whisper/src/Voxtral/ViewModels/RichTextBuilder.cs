@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using EngineCommon.Views;
-using Whisper.EngineConfig;
+using CollectionUtils;
 using System.Windows.Controls;
 using System.Windows.Documents;
 using Whisper;

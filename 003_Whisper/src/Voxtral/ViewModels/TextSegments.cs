@@ -1,6 +1,5 @@
 using System.Windows.Controls;
 using EngineCommon.Views;
-using Whisper.EngineConfig;
 
 namespace Voxtral.ViewModels
 {

@@ -24,36 +24,36 @@ public sealed class VoxtralEngineOptionsVM : PropertyChangedBase
 	public bool presetLow
 	{
 		get => preset == ePreset.Low;
-		// Any assignment applies the preset, including false; the radio-button group relies on
-		// that and only sets the checked one.
-		set => applyPreset( ePreset.Low );
+		// Radio buttons: only a true assignment acts; the false sent to the unchecked button is
+		// ignored.
+		set { if( value ) applyPreset( ePreset.Low ); }
 	}
 	public bool presetMedium
 	{
 		get => preset == ePreset.Medium;
-		set => applyPreset( ePreset.Medium );
+		set { if( value ) applyPreset( ePreset.Medium ); }
 	}
 	public bool presetHigh
 	{
 		get => preset == ePreset.High;
-		set => applyPreset( ePreset.High );
+		set { if( value ) applyPreset( ePreset.High ); }
 	}
 
 	// Encoder embeds
 	public bool embedsPerformance
 	{
 		get => embeds == EmbedsOption.EmbedsBcmlOnly;
-		set => setEmbeds( EmbedsOption.EmbedsBcmlOnly );
+		set { if( value ) setEmbeds( EmbedsOption.EmbedsBcmlOnly ); }
 	}
 	public bool embedsBalanced
 	{
 		get => embeds == EmbedsOption.EmbedsBcmlSampling;
-		set => setEmbeds( EmbedsOption.EmbedsBcmlSampling );
+		set { if( value ) setEmbeds( EmbedsOption.EmbedsBcmlSampling ); }
 	}
 	public bool embedsUncompressed
 	{
 		get => embeds == EmbedsOption.EmbedsUncompressed;
-		set => setEmbeds( EmbedsOption.EmbedsUncompressed );
+		set { if( value ) setEmbeds( EmbedsOption.EmbedsUncompressed ); }
 	}
 	/// <summary>
 	/// A manual change stores the option and then re-derives the preset, so a set of options that
@@ -72,24 +72,24 @@ public sealed class VoxtralEngineOptionsVM : PropertyChangedBase
 	public bool kvAudioInt8
 	{
 		get => kvAudio == KeyValueCacheFormat.Int8;
-		set => setCache( ref kvAudio, KeyValueCacheFormat.Int8 );
+		set { if( value ) setCache( ref kvAudio, KeyValueCacheFormat.Int8 ); }
 	}
 	public bool kvAudioFp16
 	{
 		get => kvAudio == KeyValueCacheFormat.Uncompressed;
-		set => setCache( ref kvAudio, KeyValueCacheFormat.Uncompressed );
+		set { if( value ) setCache( ref kvAudio, KeyValueCacheFormat.Uncompressed ); }
 	}
 
 	// Language KV cache
 	public bool kvLanguageInt8
 	{
 		get => kvLanguage == KeyValueCacheFormat.Int8;
-		set => setCache( ref kvLanguage, KeyValueCacheFormat.Int8 );
+		set { if( value ) setCache( ref kvLanguage, KeyValueCacheFormat.Int8 ); }
 	}
 	public bool kvLanguageFp16
 	{
 		get => kvLanguage == KeyValueCacheFormat.Uncompressed;
-		set => setCache( ref kvLanguage, KeyValueCacheFormat.Uncompressed );
+		set { if( value ) setCache( ref kvLanguage, KeyValueCacheFormat.Uncompressed ); }
 	}
 	/// <summary>
 	/// The ref parameter lets one helper serve both caches; it ignores writes during preset

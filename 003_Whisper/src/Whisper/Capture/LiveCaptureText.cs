@@ -55,7 +55,7 @@ sealed record LiveCaptureText {
     /// </summary>
     public void add(in LiveCaptureSpans spans) {
         var index = textBlob.Count;
-        textBlob.AddRange(spans.fullText());
+        textBlob.AddRange(spans.textBlob);
         var wordIndex = spans.wordIndex;
         //[0]==0 by definition
         var stringOffset = index - wordIndex[0];

@@ -6,7 +6,7 @@ using System.Runtime.InteropServices;
 
 namespace Whisper.Options;
 
-[ComInterface ("017ad644-840e-40af-a3ef-59308e984647", eMarshalDirection.forward)]
+[ComInterface ("017ad644-840e-40af-a3ef-59308e984647", eMarshalDirection.ToManaged)]
 public partial interface iDebugOptions : IDisposable
 	{
 	/// <summary>
@@ -18,4 +18,17 @@ public partial interface iDebugOptions : IDisposable
 
 	void saveLiveWindows (
 	[MarshalAs (UnmanagedType.LPWStr)] string path);
+	}
+
+/// <summary>
+/// Native vtable slots of iDebugOptions after IUnknown, in iDebugOptions_proxy's order.
+/// </summary>
+internal static class iDebugOptions_native
+	{
+	[UnmanagedFunctionPointer (CallingConvention.StdCall)]
+	public delegate int setLoggingFlags (IntPtr pThis, eDebugLoggingFlags flags);
+	[UnmanagedFunctionPointer (CallingConvention.StdCall)]
+	public delegate int saveLiveAudio (IntPtr pThis, [MarshalAs (UnmanagedType.LPWStr)] string completeAudio, [MarshalAs (UnmanagedType.LPWStr)] string folderWindowDumps, [MarshalAs (UnmanagedType.U1)] bool keepSilence);
+	[UnmanagedFunctionPointer (CallingConvention.StdCall)]
+	public delegate int saveLiveWindows (IntPtr pThis, [MarshalAs (UnmanagedType.LPWStr)] string path);
 	}

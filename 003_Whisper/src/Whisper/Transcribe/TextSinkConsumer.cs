@@ -1,4 +1,6 @@
+using System;
 using System.Collections.Generic;
+using System.Runtime.InteropServices;
 using EngineCommon;
 using EngineCommon.Audio;
 using EngineCommon.Progress;
@@ -26,6 +28,27 @@ public sealed class TextSinkConsumer : iTextSinkInterop
 
     bool iTextSinkInterop.shouldCancel()
         => sink.shouldCancel();
+
+    /// <summary>
+    /// Copies the native records into Segments; the list is reused, so the sink must not keep it.
+    /// </summary>
+    void iTextSinkInterop.onNewText(nint segments, int segmentsCount)
+    {
+        this.segments.Clear();
+        int size = Marshal.SizeOf<SegmentInterop>();
+        for (int i = 0; i < segmentsCount; i++)
+            this.segments.Add(new Segment(Marshal.PtrToStructure<SegmentInterop>(segments + i * size)));
+        sink.onNewText(this.segments);
+    }
+
+    unsafe int iTextSinkInterop.selectAudioTrack(nint tracks, int tracksCount)
+    {
+        var span = new ReadOnlySpan<AudioTrackInterop>((void*)tracks, tracksCount);
+        var arr = new iAudioTrack[tracksCount];
+        for (int i = 0; i < tracksCount; i++)
+            arr[i] = span[i].createTrack();
+        return sink.selectAudioTrack(arr);
+    }
 
     void iTextSinkInterop.onAudioInfo(in AudioTrackInterop trackInterop, iFileProgress fileProgress)
     {

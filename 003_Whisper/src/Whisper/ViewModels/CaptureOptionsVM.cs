@@ -112,6 +112,8 @@ namespace Whisper.ViewModels {
 			// Seconds become TimeSpan ticks, e.g. 2 s gives 20,000,000.
 			ret.captureLatency = TimeSpan.FromSeconds(captureLatency).Ticks;
 			ret.temperature = temperature;
+			ret.voiceDetectorThreshold = CaptureOptions.defaultVoiceThreshold;
+			ret.voiceDetectorWindow = CaptureOptions.defaultVoiceDetectorWindow;
 			if (m_qualityMode) {
 				ret.pastWindow = TimeSpan.FromSeconds(pastWindow).Ticks;
 			} else {

@@ -39,7 +39,7 @@ public abstract class LiveCaptureSink : LiveSegmentsCollection, iCaptureSink
         => m_cancel;
 
     void iCaptureSink.onNewText(in LiveCapturePointers lcp)
-       => onNewText(in lcp);  // cast out 'in' to call as value to overloaded method
+       => onNewText(lcp);  // cast out 'in' to call as value to overloaded method
 
     void iCaptureSink.onVoiceActivity(ulong bitmap)
     {
@@ -63,6 +63,7 @@ public abstract class LiveCaptureSink : LiveSegmentsCollection, iCaptureSink
 
     protected void sessionStarting()
     {
+        m_cancel = false;
         clearCaptureText();
         latencyInfo = new LatencyInfo();
         raiseChanged(pceaLatency);

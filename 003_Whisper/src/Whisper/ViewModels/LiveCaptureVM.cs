@@ -181,7 +181,7 @@ public sealed class LiveCaptureVM : LiveCaptureSink
 				});
 			}
 
-		bool iCaptureSink.shouldCancel() => m_cancel;           // Fetched by native code
+		bool iCaptureSink.shouldCancel() => m_cancel || owner.shouldCancel();           // Fetched by native code
 		void iCaptureSink.onNewText (in LiveCapturePointers lcp) => owner.onNewText (in lcp);
 		void iCaptureSink.onVoiceActivity (ulong bitmap)
 			{

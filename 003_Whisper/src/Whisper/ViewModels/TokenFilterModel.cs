@@ -1,3 +1,5 @@
+using System;
+using EngineCommon;
 using Microsoft.Win32;
 using Whisper.Capture;
 

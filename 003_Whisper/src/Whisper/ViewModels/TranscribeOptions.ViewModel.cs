@@ -524,4 +524,26 @@ namespace Whisper.ViewModels
 
 		public float vadThresholdFilter { get; set; } = 50;
 	}
+
+	/// <summary> Read-only list of exactly one item </summary>
+	internal sealed class SingleArray<T> : IReadOnlyList<T>
+	{
+		readonly T item;
+
+		public SingleArray( T item )
+		{
+			this.item = item;
+		}
+
+		public T this[ int index ] => index == 0 ? item : throw new ArgumentOutOfRangeException( nameof( index ) );
+
+		public int Count => 1;
+
+		public IEnumerator<T> GetEnumerator()
+		{
+			yield return item;
+		}
+
+		System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();
+	}
 }

@@ -38,9 +38,9 @@ namespace Whisper.ViewModels
 
 		internal static WordFormatting wordFormat(in WordMetadataPacked meta, eWordHighlight wordHighlight)
 		{
-			// Any status other than Valuable is shown struck out, whatever highlight mode is
+			// Any status other than Good is shown struck out, whatever highlight mode is
 			// selected.
-			bool strike = meta.status != eWordStatus.Valuable;
+			bool strike = meta.status != WordStatus.Good;
 			switch( wordHighlight ) {
 			case eWordHighlight.None:
 				return new WordFormatting( strike );
@@ -92,6 +92,69 @@ namespace Whisper.ViewModels
 			sb.AppendLine();
 			sb.Append( "Filter reason: " );
 			Net4Compat.AppendJoin( sb, ", ", LiveCaptureFilters.reasons( meta.status ) );
+		}
+	}
+
+	/// <summary> A segment of the test transcription, drawn word by word when it has word timestamps </summary>
+	public sealed class TranscribedSegment : iTextSegmentVM
+	{
+		readonly TranscribeSinkVM owner;
+		public readonly Segment segment;
+
+		/// <summary> Shared by the word tooltips; segments are drawn on the UI thread only </summary>
+		static readonly StringBuilder stringBuilder = new StringBuilder();
+
+		public TranscribedSegment( TranscribeSinkVM owner, in Segment segment )
+		{
+			this.owner = owner;
+			this.segment = segment;
+		}
+
+		iSegmentsCollection iTextSegmentVM.owner => owner;
+
+		int iTextSegmentVM.windowIndex => segment.windowIndex;
+
+		public string tooltip => $"{SharedUtils.printPrecise( segment.start )} → {SharedUtils.printPrecise( segment.end )}";
+
+		/// <summary> Filtered-out words are only shown when the prefs ask for them </summary>
+		static bool visible( in WordTiming word, SegmentViewPrefs viewPrefs )
+			=> word.metadata.status == WordStatus.Good || viewPrefs.showFilteredOut;
+
+		void iTextSegmentVM.makeText( InlineCollection coll, SegmentViewPrefs viewPrefs )
+		{
+			coll.Clear();
+			if( segment.words is not iWordTimestamps words )
+			{
+				coll.Add( new Run( segment.segmentText ) );
+				return;
+			}
+			foreach( WordTiming word in words )
+			{
+				if( !visible( in word, viewPrefs ) )
+					continue;
+				Run run = new Run( word.text );
+				WordDisplayUtils.applyFormatting( run, in word.metadata, viewPrefs.wordHighlight );
+				WordDisplayUtils.printTooltip( stringBuilder, word.text, in word.metadata, Encoding.UTF8.GetByteCount( word.text ) );
+				run.ToolTip = stringBuilder.ToString();
+				coll.Add( run );
+			}
+		}
+
+		void iTextSegmentVM.appendFormatted( iRichTextBuilder rb, SegmentViewPrefs viewPrefs )
+		{
+			if( segment.words is not iWordTimestamps words )
+			{
+				rb.addPlainText( segment.segmentText );
+				return;
+			}
+			using( RichTextParagraph paragraph = rb.openParagraph() )
+			{
+				foreach( WordTiming word in words )
+				{
+					if( visible( in word, viewPrefs ) )
+						paragraph.addWord( word.text, WordDisplayUtils.wordFormat( in word.metadata, viewPrefs.wordHighlight ) );
+				}
+			}
 		}
 	}
 }

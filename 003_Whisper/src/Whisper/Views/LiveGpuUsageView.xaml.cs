@@ -5,7 +5,7 @@ namespace Whisper.Views;
 public partial class LiveGpuUsageView : UserControl
 {
     /// <summary>
-    /// Empty panel; InitializeComponent only loads the XAML grid.
+    /// Shows the GPU load of a live capture view model set as DataContext.
     /// </summary>
     public LiveGpuUsageView()
     {

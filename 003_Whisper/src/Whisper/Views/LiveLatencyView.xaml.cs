@@ -5,7 +5,7 @@ namespace Whisper.Views;
 public partial class LiveLatencyView : UserControl
 {
     /// <summary>
-    /// Empty panel; InitializeComponent only loads the XAML grid.
+    /// Shows the capture latency of a live capture view model set as DataContext.
     /// </summary>
     public LiveLatencyView()
     {

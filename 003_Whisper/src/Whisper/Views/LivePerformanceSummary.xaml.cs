@@ -5,7 +5,7 @@ namespace Whisper.Views;
 public partial class LivePerformanceSummary : UserControl
 {
     /// <summary>
-    /// Empty panel; InitializeComponent only loads the XAML grid.
+    /// Shows inference time, latency and GPU load of a live capture view model set as DataContext.
     /// </summary>
     public LivePerformanceSummary()
     {

@@ -17,6 +17,7 @@ public partial class ModelConfigView : UserControl
     public ModelConfigView()
     {
         InitializeComponent();
+        crashDumps.DataContext = CrashDumpVM.instance();
     }
 
     void loadModel_click(object sender, RoutedEventArgs e)
@@ -53,5 +54,27 @@ public partial class ModelConfigView : UserControl
     void update_click(object sender, RoutedEventArgs e)
     {
         viewModel.checkForUpdates();
+    }
+
+    void browse_click(object sender, RoutedEventArgs e)
+    {
+        viewModel.actBrowse();
+    }
+
+    void crashUpload_click(object sender, RoutedEventArgs e)
+    {
+        CrashDumpVM.launchUploader(this);
+    }
+
+    void crashFolder_click(object sender, RoutedEventArgs e)
+    {
+        try
+        {
+            CrashDumpVM.openFolder();
+        }
+        catch (Exception ex)
+        {
+            ViewUtils.reportFail(this, ex, "Operation failed");
+        }
     }
 }

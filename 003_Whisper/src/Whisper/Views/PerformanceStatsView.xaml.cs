@@ -6,7 +6,7 @@ namespace Whisper.Views;
 public partial class PerformanceStatsView : UserControl
 {
     /// <summary>
-    /// Empty panel; InitializeComponent only loads the XAML grid.
+    /// Shows the memory use of a PerformanceStatsVM set as DataContext.
     /// </summary>
     public PerformanceStatsView()
     {

@@ -13,8 +13,8 @@ namespace Whisper.Views
     /// Static dispatcher shared by all segment views, so subscriptions must be removed on unload or
     /// removed views keep getting updates.
     /// </summary>
-    private static readonly SegmentViewPrefsDispatcher<SegmentView> prefUpdates =
-      new SegmentViewPrefsDispatcher<SegmentView>();
+    private static readonly ViewPrefsDispatcher prefUpdates =
+      new ViewPrefsDispatcher();
 
     public SegmentView()
     {

@@ -76,7 +76,7 @@ namespace Whisper.Views
     {
       ComboBox cb = cbAudioTracks;
       // Widens the combo box to fit the longest track name so names are not cut off.
-      double width = cb.maximumItemWidth(names(cb.ItemsSource));
+      double width = ViewUtils.maximumItemWidth(cb, names(cb.ItemsSource));
       cb.MinWidth = width + 32; // +32 is just padding
     }
 

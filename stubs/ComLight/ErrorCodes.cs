@@ -1,0 +1,15 @@
+// Stand-in replacement for the ComLight interop library, written from its callers in 003_Whisper.
+using System.Runtime.InteropServices;
+
+namespace ComLight
+{
+	public static class ErrorCodes
+	{
+		/// <summary>Throw an exception for a failed HRESULT, keeping the code in its HResult; success codes like S_FALSE pass</summary>
+		public static void throwForHR(int hr)
+		{
+			if(hr < 0)
+				throw Marshal.GetExceptionForHR(hr) ?? new COMException(null, hr);
+		}
+	}
+}
