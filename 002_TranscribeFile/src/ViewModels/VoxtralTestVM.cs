@@ -47,7 +47,7 @@ namespace TranscribeFile.ViewModels
 
             this.scriptFilter = new ScriptFilterVM(owner.registryKey);
 
-            this.segmentPrefsVm = new TextViewPrefsVM(eWordHighlight.Partial);
+            this.segmentPrefsVm = new TextViewPrefsVM(Voxtral.ViewModels.eWordHighlight.ProbAverage);
             this.segments = new ObservableCollection<iTextSegmentBase>();
             this.dispatcher = this.owner.window.Dispatcher;
             this.performanceStats = new EngineCommon.ViewModels.PerformanceStatsVM(dispatcher);
@@ -171,7 +171,7 @@ namespace TranscribeFile.ViewModels
             VoxtralFileOptions options = default;
             options.common.transcriptionDelay = 30;
             options.common.tokenFilter = this.scriptFilter.selectedItem.value;
-            options.common.latency = VoxtralLatency.Quality;
+            options.common.latency = VoxtralLatency.Maximum;
             options.common.voiceDetectorThreshold = 0;
             // Carries the saturated value, so 65535 rather than 0 reaches the recognizer when the
             // UI holds zero.
@@ -311,12 +311,12 @@ namespace TranscribeFile.ViewModels
             void iTextSink.word(uint sn, ReadOnlySpan<byte> utf8, in WordMetadata meta) => owner.addWord(utf8, in meta);
             void iTextSink.segmentEdge(bool begin, TimeSpan timestamp) => owner.segmentEdge(begin);
             /// <summary>
-            /// Only Segment and Word callbacks are requested, so these token and progress callbacks
-            /// are not expected.
+            /// Only segment, word and file-begin callbacks are requested, so these token and progress
+            /// callbacks are not expected.
             /// </summary>
             void iTextSink.textToken(uint sn, ReadOnlySpan<byte> utf8, float prob, bool validUtf8) => throw new NotSupportedException();
             void iTextSink.specialToken(uint sn, SpecialToken known, float prob, ushort raw) => throw new NotSupportedException();
-            TextCallbackFlags iTextSink.callbackFlags => TextCallbackFlags.Segment | TextCallbackFlags.Word;
+            TextCallbackFlags iTextSink.callbackFlags => TextCallbackFlags.Segments | TextCallbackFlags.Words | TextCallbackFlags.FileBegin;
 
             public TimeSpan duration { get; private set; }
 
