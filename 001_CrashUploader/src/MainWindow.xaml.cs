@@ -8,12 +8,17 @@ namespace CrashUploader;
 public partial class MainWindow: Window
 {
 	private readonly MainWindowVM vm;
+	/// <summary>
+	/// HwndSource holds its hooks by weak reference; this field keeps the delegate alive.
+	/// </summary>
+	private readonly HwndSourceHook hook;
 
 	public MainWindow()
 	{
 		InitializeComponent();
 		vm = new MainWindowVM(this);
 		DataContext = vm;
+		hook = hookFunc;
 	}
 
 	/// <summary>
@@ -22,7 +27,7 @@ public partial class MainWindow: Window
 	protected override void OnSourceInitialized(EventArgs e)
 	{
 		base.OnSourceInitialized(e);
-		HwndSource.FromHwnd(new WindowInteropHelper(this).Handle).AddHook(hookFunc);
+		HwndSource.FromHwnd(new WindowInteropHelper(this).Handle).AddHook(hook);
 	}
 
 	/// <summary>

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Runtime.InteropServices;
 using System.Text;
 
 /// <summary>
@@ -31,14 +30,9 @@ public static class Net4Compat
 	public static bool TryAdd<K, V>(Dictionary<K, V> dict, K key, V value) where K : notnull => dict.TryAdd(key, value);
 
 	/// <summary>
-	/// Arrays and lists are read in place; any other list is copied.
+	/// An array is read in place; any other list is copied.
 	/// </summary>
-	public static ReadOnlySpan<T> span<T>(IReadOnlyList<T> list) => list switch
-	{
-		T[] arr => arr,
-		List<T> l => CollectionsMarshal.AsSpan(l),
-		_ => list.ToArray(),
-	};
+	public static ReadOnlySpan<T> span<T>(IReadOnlyList<T> list) => list as T[] ?? list.ToArray();
 
 	public static string[] Split(string str, char separator, StringSplitOptions options) => str.Split(separator, options);
 

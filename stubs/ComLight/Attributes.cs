@@ -16,26 +16,14 @@ namespace ComLight
 	[AttributeUsage(AttributeTargets.Interface)]
 	public sealed class ComInterfaceAttribute : Attribute
 	{
-		public readonly Guid iid;
-		public readonly eMarshalDirection marshalDirection;
-
-		public ComInterfaceAttribute(string iid, eMarshalDirection direction)
-		{
-			this.iid = Guid.Parse(iid);
-			marshalDirection = direction;
-		}
+		public ComInterfaceAttribute(string iid, eMarshalDirection direction) { }
 	}
 
 	/// <summary>The method's return value is the native method's out parameter at this index</summary>
 	[AttributeUsage(AttributeTargets.Method)]
 	public sealed class RetValIndexAttribute : Attribute
 	{
-		public readonly int index;
-
-		public RetValIndexAttribute(int index)
-		{
-			this.index = index;
-		}
+		public RetValIndexAttribute(int index) { }
 	}
 
 	/// <summary>The stream parameter crosses as a native read stream</summary>

@@ -6,10 +6,6 @@ namespace ComLight
 	public static class ErrorCodes
 	{
 		/// <summary>Throw an exception for a failed HRESULT, keeping the code in its HResult; success codes like S_FALSE pass</summary>
-		public static void throwForHR(int hr)
-		{
-			if(hr < 0)
-				throw Marshal.GetExceptionForHR(hr) ?? new COMException(null, hr);
-		}
+		public static void throwForHR(int hr) => Marshal.ThrowExceptionForHR(hr);
 	}
 }

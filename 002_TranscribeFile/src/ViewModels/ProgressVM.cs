@@ -7,7 +7,7 @@ namespace TranscribeFile.ViewModels {
 
 	/// <summary>
 	/// Progress of the batch job: its stage, a status line, the share of the whole job done, and the engine's
-	/// view of the current file. All but selectTracks are called on the job thread.
+	/// view of the current file. fileStarting and the engine's callbacks come on the job thread.
 	/// </summary>
 	sealed class ProgressVM: PropertyChangedBase {
 		public ProgressVM( Dispatcher dispatcher ) {

@@ -1,10 +1,10 @@
 using System;
 using System.IO;
-using System.Windows;
 using Microsoft.Win32;
 
 namespace TranscribeFile.ViewModels {
 	using EngineCommon;
+	using EngineCommon.Views;
 
 	/// <summary>
 	/// What the Whisper and Voxtral test views share: the sample file, the skip flag, and which
@@ -61,7 +61,7 @@ namespace TranscribeFile.ViewModels {
 		}
 
 		protected void reportTranscribeException( Exception ex, string title ) {
-			MessageBox.Show( window, ex.Message.Trim(), title, MessageBoxButton.OK, MessageBoxImage.Warning );
+			ViewUtils.reportFail( window, ex, title );
 		}
 
 		protected virtual void savePreferences() {

@@ -7,6 +7,7 @@ using Microsoft.Win32;
 namespace TranscribeFile.ViewModels {
 	using EngineCommon;
 	using EngineCommon.ViewModels;
+	using EngineCommon.Views;
 
 	/// <summary>
 	/// The batch view: transcribes the listed files into text files, until the user goes back or quits.
@@ -77,7 +78,7 @@ namespace TranscribeFile.ViewModels {
 			} catch( Exception ex ) {
 				// A job the user cancelled fails as it should; that's no news
 				if( !cts.IsCancellationRequested )
-					MessageBox.Show( window, ex.Message.Trim(), "Unable to transcribe", MessageBoxButton.OK, MessageBoxImage.Warning );
+					ViewUtils.reportFail( window, ex, "Unable to transcribe" );
 			} finally {
 				cancelJob = null;
 				transcribeTask = null;

@@ -26,7 +26,7 @@ namespace TranscribeFile.ViewModels {
 			transcribe.voxtral.transcribeFile( ref options, sinkInterop, path );
 		}
 
-		// UTF-8 of the words since the segment began
+		// UTF-8 of the words since the last segment ended
 		readonly List<byte> text = new List<byte>();
 		TimeSpan segmentStart;
 
@@ -41,9 +41,11 @@ namespace TranscribeFile.ViewModels {
 
 		void iTextSink.segmentEdge( bool begin, TimeSpan timestamp ) {
 			throwWhenCancelled();
-			if( !begin ) destination.addSegment( new Segment( segmentStart, timestamp, Encoding.UTF8.GetString( text.ToArray() ) ) );
-
-			text.Clear();
+			// As in the test view, words are kept until the segment ends
+			if( !begin ) {
+				destination.addSegment( new Segment( segmentStart, timestamp, Encoding.UTF8.GetString( text.ToArray() ) ) );
+				text.Clear();
+			}
 			segmentStart = timestamp;
 		}
 
@@ -60,7 +62,7 @@ namespace TranscribeFile.ViewModels {
 			public bool isTextEmpty => segmentText.Length == 0;
 		}
 
-		// Only words and segment edges are requested
+		// Tokens are not requested
 		void iTextSink.textToken( uint sn, ReadOnlySpan<byte> utf8, float prob, bool validUtf8 ) => throw new NotSupportedException();
 		void iTextSink.specialToken( uint sn, SpecialToken known, float prob, ushort raw ) => throw new NotSupportedException();
 

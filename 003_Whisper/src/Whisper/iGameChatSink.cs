@@ -29,25 +29,13 @@ internal static class iGameChatSink_native
 	}
 
 /// <summary>
-/// Transcribed chat text in native memory, laid out like <see cref="LiveCapturePointers"/>;
+/// Transcribed chat text in native memory, the same record as <see cref="LiveCapturePointers"/>;
 /// valid only during <see cref="iGameChatSink.onNewText"/>.
 /// </summary>
-public unsafe struct GameChatPointers
+public struct GameChatPointers
 	{
-	internal nint textBlob;
-	internal nint wordIndex;
-	internal nint words;
-	internal nint segments;
-	internal int textBlobLength;
-	internal int wordIndexLength;
-	internal int wordsLength;
-	internal int segmentsLength;
+	internal LiveCapturePointers pointers;
 
-	/// <summary> Convert pointers back to unpacked spans; lengths are element counts </summary>
-	public static implicit operator LiveCaptureSpans (in GameChatPointers gcp) =>
-		new LiveCaptureSpans (
-			new ReadOnlySpan<byte> ((void*)gcp.textBlob, gcp.textBlobLength),
-			new ReadOnlySpan<int> ((void*)gcp.wordIndex, gcp.wordIndexLength),
-			new ReadOnlySpan<WordMetadata> ((void*)gcp.words, gcp.wordsLength),
-			new ReadOnlySpan<SegmentMetadata> ((void*)gcp.segments, gcp.segmentsLength));
+	/// <summary> Convert pointers back to unpacked spans </summary>
+	public static implicit operator LiveCaptureSpans (in GameChatPointers gcp) => gcp.pointers;
 	}

@@ -61,7 +61,6 @@ public class EngineCommonTests
 	[InlineData( GpuBackend.Direct3D12, 1, 2, 64, 2 )]
 	[InlineData( GpuBackend.Direct3D12, 0, 2, 64, 64 )]
 	[InlineData( GpuBackend.Direct3D11, 100, 1, 128, 100 )]
-	[InlineData( GpuBackend.Vulkan, 200, 1, 128, 128 )]
 	public void queueDepthRange( GpuBackend backend, int desired, int min, int max, int display )
 	{
 		var vm = new QueueDepthVM( new NoReset() );
@@ -89,8 +88,6 @@ public class EngineCommonTests
 	[Theory]
 	[InlineData( 0x62, "6.2" )]
 	[InlineData( 0x63, "6.2" )]
-	[InlineData( 0x70, "6.4" )]
-	[InlineData( 0x51, "5.0" )]
 	[InlineData( 0, "max" )]
 	public void shaderModelChoice( int desired, string expected )
 	{

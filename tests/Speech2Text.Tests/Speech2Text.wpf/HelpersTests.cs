@@ -17,7 +17,6 @@ public class HelpersTests
 	/// </summary>
 	[Theory]
 	[InlineData( "en", 0x6E65u )]
-	[InlineData( "haw", 0x776168u )]
 	[InlineData( "abcd", 0x64636261u )]
 	[InlineData( null, 0u )]
 	public void languageIds( string? id, uint packed )

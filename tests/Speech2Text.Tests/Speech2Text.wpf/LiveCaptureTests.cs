@@ -4,6 +4,7 @@ using System.Linq;
 using System.Text;
 using Whisper;
 using Whisper.Capture;
+using Whisper.ViewModels;
 using Whisper.Views;
 using Xunit;
 
@@ -15,17 +16,21 @@ public class LiveCaptureTests
 		=> new WordMetadata( 0, 1, 0, 1, 0.5f, 0.5f, 1, status, 128, 128 );
 
 	/// <summary>
-	/// Hands one engine batch to the text as the capture sink does: the spans only live during the call.
+	/// One engine batch as the capture sink hands it on; the words after the first
+	/// <paramref name="good"/> are filtered out.
 	/// </summary>
-	static void add( LiveCaptureText text, string[] words, params SegmentMetadata[] segments )
+	static LiveCaptureSpans batch( string[] words, SegmentMetadata[] segments, int good = int.MaxValue )
 	{
 		byte[] blob = Encoding.UTF8.GetBytes( string.Concat( words ) );
 		var index = new List<int> { 0 };
 		foreach( string w in words )
 			index.Add( index[ ^1 ] + Encoding.UTF8.GetByteCount( w ) );
-		WordMetadata[] meta = words.Select( _ => word() ).ToArray();
-		text.add( new LiveCaptureSpans( blob, index.ToArray(), meta, segments ) );
+		WordMetadata[] meta = words.Select( ( _, i ) => word( i < good ? WordStatus.Good : WordStatus.TextVAD ) ).ToArray();
+		return new LiveCaptureSpans( blob, index.ToArray(), meta, segments );
 	}
+
+	static void add( LiveCaptureText text, string[] words, params SegmentMetadata[] segments )
+		=> text.add( batch( words, segments ) );
 
 	/// <summary>
 	/// A segment sent in several batches grows in place; a new one starts after all earlier words,
@@ -79,6 +84,41 @@ public class LiveCaptureTests
 		Assert.Equal( " new", Encoding.UTF8.GetString( text.fullText() ) );
 		Assert.Equal( new[] { 0, 4 }, text.spans().wordIndex.ToArray() );
 		Assert.Equal( (1, 0, 1, true), text.segments.ToArray().Select( s => (s.id, s.wordBegin, s.wordsCount, s.mutable) ).Single() );
+	}
+
+	sealed class Segments : LiveSegmentsCollection, iLiveSegmentPrefs
+	{
+		public Segments() : base( 2 ) { }
+		protected override iLiveSegmentPrefs liveSegmentPrefs => this;
+		SegmentViewPrefs iLiveSegmentPrefs.load() => default;
+		void iLiveSegmentPrefs.save( in SegmentViewPrefs viewPrefs ) { }
+		public void newSession() => clearCaptureText();
+	}
+
+	/// <summary>
+	/// Live text as the views get it: a segment the engine extends replaces the last item, old
+	/// segments are dropped past the limit, and filtered words are copied only when shown.
+	/// </summary>
+	[Fact]
+	public void liveSegments()
+	{
+		var live = new Segments();
+		live.onNewText( batch( new[] { "Hi", " there" }, new[] { new SegmentMetadata( 7, 0, 2, true ) }, good: 1 ) );
+		LiveSegment first = live.segments.Single();
+		live.onNewText( batch( new[] { " all" }, new[] { new SegmentMetadata( 7, 0, 1, false ) } ) );
+		Assert.NotSame( first, live.segments.Single() );
+		string nl = Environment.NewLine;
+		Assert.Equal( "Hi all" + nl, live.collectFinalText() );
+		live.segmentPrefsVm.showFilteredOut = true;
+		Assert.Equal( "Hi there all" + nl, live.collectFinalText() );
+
+		live.onNewText( batch( new[] { " Next", " one" }, new[] { new SegmentMetadata( 8, 0, 1, false ), new SegmentMetadata( 9, 1, 1, true ) } ) );
+		// Ids start over in a new session, so this 9 is a new segment
+		live.newSession();
+		live.onNewText( batch( new[] { " again" }, new[] { new SegmentMetadata( 9, 0, 1, true ) } ) );
+		Assert.Equal( $"one{nl}again{nl}", live.collectFinalText() );
+		live.clear();
+		Assert.Empty( live.segments );
 	}
 
 	[Theory]

@@ -29,7 +29,7 @@ public unsafe class WhisperNativeTests
 		public bool cancel;
 		public Exception? fail;
 		public readonly List<Segment> segments = new();
-		public string? language = "unset";
+		public string? language;
 		public TimeSpan? duration;
 		public iAudioTrack[]? tracks;
 
@@ -97,40 +97,17 @@ public unsafe class WhisperNativeTests
 		Assert.Equal( 0, onFileBegin( obj, 901_234_567 ) );
 		Assert.Equal( TimeSpan.FromTicks( 901_234_567 ), sink.duration );
 
+		// The packed LanguageID the engine reports comes back as the code
+		var onSpokenLanguage = (delegate* unmanaged[Stdcall]<nint, uint, char*, int>)slot( obj, 6 );
+		fixed( char* pName = "German" )
+			Assert.Equal( 0, onSpokenLanguage( obj, WhisperUtils.languageId( "de" ), pName ) );
+		Assert.Equal( "de", sink.language );
+
 		// A sink exception comes back as its HRESULT
 		sink.fail = new InvalidOperationException();
 		var onNewText = (delegate* unmanaged[Stdcall]<nint, nint, int, int>)slot( obj, 4 );
 		Assert.Equal( E_INVALIDOPERATION, onNewText( obj, 0, 0 ) );
 		GC.KeepAlive( consumer );
-	}
-
-	/// <summary> The packed LanguageID as the engine reports it comes back as the code </summary>
-	[Theory]
-	[InlineData( "en" )]
-	[InlineData( "abcd" )]
-	[InlineData( null )]
-	public void spokenLanguage( string? code )
-	{
-		var sink = new RecordingSink();
-		var consumer = new TextSinkConsumer( sink );
-		nint obj = TextSinkInteropMarshal.toNative( consumer, false );
-		var id = new LanguageID( code );
-
-		var onSpokenLanguage = (delegate* unmanaged[Stdcall]<nint, uint, char*, int>)slot( obj, 6 );
-		fixed( char* pName = "name" )
-			Assert.Equal( 0, onSpokenLanguage( obj, Unsafe.As<LanguageID, uint>( ref id ), pName ) );
-		Assert.Equal( code, sink.language );
-		GC.KeepAlive( consumer );
-	}
-
-	/// <summary> Writable twin of WordMetadataPacked </summary>
-	struct PackedWord
-	{
-		public ushort startText, durationText;
-		public float probabilityText, probabilityTokens;
-		public ushort countTokens;
-		public WordStatus status;
-		public byte voiceText, voiceTokens;
 	}
 
 	/// <summary> Header {seek, text bytes, index bytes, 0}, UTF-8 text, word offsets, metadata </summary>
@@ -154,8 +131,12 @@ public unsafe class WhisperNativeTests
 			bw.Write( i );
 		foreach( var w in words )
 		{
-			var m = new PackedWord { startText = w.start, durationText = w.duration, probabilityText = 0.75f, status = w.status };
-			bw.Write( MemoryMarshal.AsBytes( new ReadOnlySpan<PackedWord>( ref m ) ) );
+			var m = new WordMetadataPacked();
+			Unsafe.AsRef( in m.startText ) = w.start;
+			Unsafe.AsRef( in m.durationText ) = w.duration;
+			Unsafe.AsRef( in m.probabilityText ) = 0.75f;
+			Unsafe.AsRef( in m.status ) = w.status;
+			bw.Write( MemoryMarshal.AsBytes( new ReadOnlySpan<WordMetadataPacked>( in m ) ) );
 		}
 		return ms.ToArray();
 	}

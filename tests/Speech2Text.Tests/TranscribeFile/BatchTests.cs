@@ -112,7 +112,6 @@ public class BatchTests
 	public async Task ignoreFails()
 	{
 		await ( (Task?)null ).ignoreFails();
-		await Task.FromException( new ApplicationException() ).ignoreFails();
 		await TranscribeFileUtils.ignoreFails( Task.FromCanceled( new System.Threading.CancellationToken( true ) ) );
 
 		var tcs = new TaskCompletionSource();

@@ -526,24 +526,8 @@ namespace Whisper.ViewModels
 	}
 
 	/// <summary> Read-only list of exactly one item </summary>
-	internal sealed class SingleArray<T> : IReadOnlyList<T>
+	internal sealed class SingleArray<T> : System.Collections.ObjectModel.ReadOnlyCollection<T>
 	{
-		readonly T item;
-
-		public SingleArray( T item )
-		{
-			this.item = item;
-		}
-
-		public T this[ int index ] => index == 0 ? item : throw new ArgumentOutOfRangeException( nameof( index ) );
-
-		public int Count => 1;
-
-		public IEnumerator<T> GetEnumerator()
-		{
-			yield return item;
-		}
-
-		System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();
+		public SingleArray( T item ) : base( new[] { item } ) { }
 	}
 }
