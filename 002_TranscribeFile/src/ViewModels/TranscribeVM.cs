@@ -76,8 +76,8 @@ namespace TranscribeFile.ViewModels {
 				if( !cts.IsCancellationRequested )
 					MessageBox.Show( window, result.summary(), BatchJob.title, MessageBoxButton.OK, MessageBoxImage.Information );
 			} catch( Exception ex ) {
-				// A job the user cancelled fails as it should; that's no news
-				if( !cts.IsCancellationRequested )
+				// A job the user cancelled, with the button or the stream-selection dialog, fails as it should; that's no news
+				if( !cts.IsCancellationRequested && ex is not OperationCanceledException )
 					ViewUtils.reportFail( window, ex, "Unable to transcribe" );
 			} finally {
 				cancelJob = null;

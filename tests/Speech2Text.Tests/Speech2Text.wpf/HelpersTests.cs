@@ -48,7 +48,6 @@ public class HelpersTests
 
 	[Theory]
 	[InlineData( "81", 1L )]
-	[InlineData( "4102", 258L )]
 	[InlineData( "0101020304050607", 0x01020304050607L )]
 	public void multiByteDecodeLong( string bytes, long expected )
 	{

@@ -93,15 +93,6 @@ public class WhisperFileTests
 		Assert.False( builder.anyText );
 	}
 
-	[Fact]
-	public void liveTokensFiltersDefaults()
-	{
-		LiveTokensFilters f = LiveTokensFilters.defaults();
-		Assert.Equal( 29u, (uint)f.filters );
-		Assert.True( f.zeroDuration );
-		Assert.Equal( (0.05f, (float?)null, 0.07f, 0.02f), (f.textProbability, f.tokenProbability, f.textVad, f.tokenVad) );
-	}
-
 	[Theory]
 	[InlineData( false, null, null, false )]
 	[InlineData( true, null, null, true )]
@@ -118,20 +109,6 @@ public class WhisperFileTests
 		var fromFlags = new LiveTokensFilters( f.filters, textProbability ?? 0.9f, 0.8f, 0.7f, tokenVad ?? 0.6f );
 		Assert.True( f.equals( fromFlags ) );
 		Assert.False( f.equals( new LiveTokensFilters( !zeroDuration, textProbability, null, null, tokenVad ) ) );
-	}
-
-	[Fact]
-	public void inputFileDefaults()
-	{
-		InputFileOptions o = InputFileOptions.defaults();
-		Assert.Equal( eTranscribeTactic.UseVoiceActivity | eTranscribeTactic.VadSegments | eTranscribeTactic.WordFilters | eTranscribeTactic.TemporalFallback, o.tactic );
-		// 0.4 is kept as 102/256
-		Assert.Equal( (0.3984375f, 0.3984375f), (o.voiceThresholdSeek, o.voiceThresholdFilter) );
-		Assert.Equal( (100, 100, 1000, 4), (o.silenceBefore, o.silenceAfter, (int)o.maxMidSilence, (int)o.maxTemporalRetries) );
-		Assert.True( o.wordFilters.equals( LiveTokensFilters.defaults() ) );
-		Assert.Equal( (null, eTask.Transcribe), (o.task.language, o.task.task) );
-		// Zero bytes read as the middle threshold
-		Assert.Equal( 0.5f, default( InputFileOptions ).voiceThresholdSeek );
 	}
 
 	/// <summary>

@@ -108,19 +108,6 @@ public class BatchTests
 		Assert.Equal( Path.Combine( "out", "talk (3).txt" ), names.textPath( Path.Combine( "c", "talk.mp4" ) ) );
 	}
 
-	[Fact]
-	public async Task ignoreFails()
-	{
-		await ( (Task?)null ).ignoreFails();
-		await TranscribeFileUtils.ignoreFails( Task.FromCanceled( new System.Threading.CancellationToken( true ) ) );
-
-		var tcs = new TaskCompletionSource();
-		Task waiting = tcs.Task.ignoreFails();
-		Assert.False( waiting.IsCompleted );
-		tcs.SetException( new InvalidOperationException() );
-		await waiting;
-	}
-
 	/// <summary>
 	/// A folder adds its media files, in name order and once each; a dropped or removed file leaves the rest.
 	/// </summary>

@@ -13,11 +13,11 @@ public sealed class DebugLogVM: PropertyChangedBase {
 
 	internal DebugLogVM() {
 		items = EnumItem<DebugLogSetup>.reflect();
-		// The first reflected item is the fallback when the stored value matches no item.
+		// The first reflected item is the fallback when logging is blocked by an administrator or
+		// the stored value matches no item.
 		m_selected = items[0];
 		if( isAdminDisabled() ) {
 			this.enabled = false;
-			m_selected = items.First(e => e.value==DebugLogSetup.Disabled);
 			tooltip = "File logging has been disabled by an administrator.\r\nConsult the “Optimal Privacy Setup” section of the user guide on how to change the preference.";
 		} else {
 			this.enabled = true;

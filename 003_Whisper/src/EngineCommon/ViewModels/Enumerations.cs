@@ -15,13 +15,13 @@ namespace EngineCommon.ViewModels {
     /// </summary>
     public enum DebugLogSetup : byte
     {
-        [Description("Default")]
-        Default = 0,
         [Description("Disabled")]
-        Disabled,
+        Disabled = 0,
         [Description("Enabled")]
         Enabled,
         [Description("With profiler")]
-        WithProfiler
+        WithProfiler,
+        [Description("Default")]
+        Default
     }
 }

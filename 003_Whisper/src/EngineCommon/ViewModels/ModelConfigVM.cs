@@ -145,8 +145,9 @@ public sealed class ModelPickerVM: PropertyChangedBase {
 	internal void listFolder(string path) {
 		var files = Directory.EnumerateFiles(Path.GetDirectoryName(path)!, "*" + Path.GetExtension(path));
 		items = files.Order(StringComparer.OrdinalIgnoreCase).Select(f => new LocalModelItem(f)).ToArray();
+		NotifyOfPropertyChange(nameof(items));
 		m_selected = items.FirstOrDefault(i => string.Equals(i.path, path, StringComparison.OrdinalIgnoreCase));
-		Refresh();
+		NotifyOfPropertyChange(nameof(selectedItem));
 		selectionChanged?.Invoke(m_selected);
 	}
 

@@ -8,7 +8,7 @@ namespace Whisper.ViewModels;
 /// Check boxes and thresholds of one set of word filters; with a source, every change is written
 /// back to it.
 /// </summary>
-public sealed class LiveTokensFilterVM : PropertyChangedBase
+public sealed class LiveTokensFilterVM : PropertyChangedBase, iLiveTokensFilter
 {
 	private readonly iLiveTokensFilterSource? source;
 

@@ -17,7 +17,15 @@ public partial class ModelConfigView : UserControl
     public ModelConfigView()
     {
         InitializeComponent();
-        crashDumps.DataContext = CrashDumpVM.instance();
+        try
+        {
+            crashDumps.DataContext = CrashDumpVM.instance();
+        }
+        catch (Exception)
+        {
+            // A corrupt or locked dump zip: the model menu still opens, without the crash-dump item
+            crashDumps.Visibility = Visibility.Collapsed;
+        }
     }
 
     void loadModel_click(object sender, RoutedEventArgs e)
