@@ -10,7 +10,7 @@ internal static class CrashLoader
 	/// <summary>
 	/// The folder where the speech-to-text programs pack their crash dumps.
 	/// </summary>
-	static readonly string dumpFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Speech to Text", "Minidump");
+	private static readonly string dumpFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Speech to Text", "Minidump");
 
 	/// <summary>
 	/// Full paths of the zips there; none when the folder is missing.

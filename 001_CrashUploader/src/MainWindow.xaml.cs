@@ -12,6 +12,7 @@ public partial class MainWindow: Window
 	/// HwndSource holds its hooks by weak reference; this field keeps the delegate alive.
 	/// </summary>
 	private readonly HwndSourceHook hook;
+	private bool refreshing;
 
 	public MainWindow()
 	{
@@ -31,7 +32,8 @@ public partial class MainWindow: Window
 	}
 
 	/// <summary>
-	/// A second start broadcasts WM_RESTORE_UPLOADER: restore and activate this window.
+	/// A second start broadcasts WM_RESTORE_UPLOADER: restore and activate this window, and list
+	/// the crash dumps saved since.
 	/// </summary>
 	private nint hookFunc(nint hwnd, int msg, nint wParam, nint lParam, ref bool handled)
 	{
@@ -40,12 +42,24 @@ public partial class MainWindow: Window
 		if(WindowState == WindowState.Minimized)
 			WindowState = WindowState.Normal;
 		Activate();
+		refreshList();
 		handled = true;
 		return 0;
 	}
 
-	private async void window_Loaded(object sender, RoutedEventArgs e)
+	private void window_Loaded(object sender, RoutedEventArgs e)
 	{
+		refreshList();
+	}
+
+	/// <summary>
+	/// Skipped while an earlier listing runs, since refresh calls must not overlap.
+	/// </summary>
+	private async void refreshList()
+	{
+		if(refreshing)
+			return;
+		refreshing = true;
 		try
 		{
 			await vm.refresh();
@@ -53,6 +67,10 @@ public partial class MainWindow: Window
 		catch(Exception ex)
 		{
 			this.showError(ex, "Unable to list the crash dumps.");
+		}
+		finally
+		{
+			refreshing = false;
 		}
 	}
 

@@ -17,8 +17,8 @@ internal sealed class Uploader: IDisposable
 	/// The maker's upload server. The environment variable replaces it, e.g. to use the stand-in in
 	/// stubs/UploadServer.
 	/// </summary>
-	const string defaultUrl = "https://downloads.example/speech2text/crash-upload";
-	const string urlVariable = "SPEECH2TEXT_UPLOAD_URL";
+	private const string defaultUrl = "https://downloads.example/speech2text/crash-upload";
+	private const string urlVariable = "SPEECH2TEXT_UPLOAD_URL";
 
 	private readonly iProgressVm progress;
 	private readonly CrashDumpVM[] dumps;

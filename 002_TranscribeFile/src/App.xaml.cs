@@ -15,7 +15,7 @@ public partial class App: Application
 		{
 			EngineCommon.Startup.onStartup(e);
 		}
-		catch(Exception ex)
+		catch (Exception ex)
 		{
 			EngineCommon.Startup.handleException(ex);
 		}

@@ -8,7 +8,7 @@ namespace TranscribeFile {
 		/// Completes when the task ends, however it ends; a null task counts as already completed.
 		/// </summary>
 		public static async Task ignoreFails( this Task? task ) {
-			if( task == null ) return;
+			if ( task == null ) return;
 			try {
 				await task;
 			} catch {

@@ -56,7 +56,7 @@ public class Server: IDisposable
 		listener.Prefixes.Add(url);
 	}
 
-	public void Start()
+	public void start()
 	{
 		listener.Start();
 		Task.Run(serve);
@@ -187,7 +187,7 @@ public class Server: IDisposable
 			return 1;
 		}
 		using var server = new Server(Path.GetFullPath(args[1]), port);
-		server.Start();
+		server.start();
 		Console.WriteLine($"Listening on {server.url}, keeping uploads in {Path.GetFullPath(args[1])}. Ctrl+C stops.");
 		Thread.Sleep(Timeout.Infinite);
 		return 0;

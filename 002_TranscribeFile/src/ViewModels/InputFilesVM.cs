@@ -27,9 +27,9 @@ namespace TranscribeFile.ViewModels {
 		/// A file already in the list is not added again.
 		/// </summary>
 		public void add( IEnumerable<string> paths ) {
-			foreach( string p in paths ) {
+			foreach ( string p in paths ) {
 				string path = Path.GetFullPath( p );
-				if( collection.Any( f => string.Equals( f.path, path, StringComparison.OrdinalIgnoreCase ) ) ) continue;
+				if ( collection.Any( f => string.Equals( f.path, path, StringComparison.OrdinalIgnoreCase ) ) ) continue;
 				collection.Add( new InputFileVM( this, path ) );
 			}
 		}
@@ -48,10 +48,10 @@ namespace TranscribeFile.ViewModels {
 		/// Dropped files are added whatever their type; dropped folders add their media files.
 		/// </summary>
 		public void drop( IDataObject data ) {
-			if( data.GetData( DataFormats.FileDrop ) is not string[] paths ) return;
+			if ( data.GetData( DataFormats.FileDrop ) is not string[] paths ) return;
 
-			foreach( string path in paths ) {
-				if( Directory.Exists( path ) ) addFolder( path );
+			foreach ( string path in paths ) {
+				if ( Directory.Exists( path ) ) addFolder( path );
 				else add( new[] { path } );
 			}
 		}

@@ -22,7 +22,7 @@ namespace TranscribeFile.ViewModels {
 		/// </summary>
 		public string summary() {
 			var sb = new StringBuilder();
-			if( transcribed == inputs )
+			if ( transcribed == inputs )
 				sb.AppendFormat( "Transcribed {0} input {1}.", inputs, inputs == 1 ? "file" : "files" );
 			else
 				sb.AppendFormat( "Transcribed {0} out of {1} input files; see the list for the others.", transcribed, inputs );

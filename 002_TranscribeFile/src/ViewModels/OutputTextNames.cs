@@ -21,7 +21,7 @@ namespace TranscribeFile.ViewModels {
 			string name = Path.GetFileNameWithoutExtension( inputPath );
 
 			string path = Path.Combine( folder, name + "." + extension );
-			for( int i = 2; !used.Add( path ); ++i )
+			for ( int i = 2; !used.Add( path ); ++i )
 				path = Path.Combine( folder, $"{name} ({i}).{extension}" );
 			return path;
 		}

@@ -53,8 +53,8 @@ namespace TranscribeFile.ViewModels {
 			var dlg = new OpenFileDialog();
 			dlg.Title = "Sample audio file";
 			dlg.Filter = InputFilesVM.fileDialogFilter;
-			if( File.Exists( audioPath ) ) dlg.FileName = audioPath;
-			if( dlg.ShowDialog( window ) != true ) return;
+			if ( File.Exists( audioPath ) ) dlg.FileName = audioPath;
+			if ( dlg.ShowDialog( window ) != true ) return;
 
 			audioPath = dlg.FileName;
 			NotifyOfPropertyChange( nameof( audioPath ) );

@@ -49,7 +49,7 @@ namespace TranscribeFile.ViewModels {
 		internal InputFileOptions makeFileOptions( InputFileOptions file, bool isTest ) {
 			file.task.language = selectedLanguage?.id;
 			file.task.task = translate ? eTask.Translate : eTask.Transcribe;
-			if( isTest && file.tacticFlag( eTranscribeTactic.WordFilters ) ) file.tactic |= eTranscribeTactic.WordsUnfiltered;
+			if ( isTest && file.tacticFlag( eTranscribeTactic.WordFilters ) ) file.tactic |= eTranscribeTactic.WordsUnfiltered;
 			else file.tactic &= ~eTranscribeTactic.WordsUnfiltered;
 			return file;
 		}
@@ -61,7 +61,7 @@ namespace TranscribeFile.ViewModels {
 
 		async void iTranscribeVM.transcribeFile() {
 			// A second press while the test runs cancels it
-			if( transcribeTask != null ) {
+			if ( transcribeTask != null ) {
 				cancelJob?.Cancel();
 				cancelEnabled = false;
 				NotifyOfPropertyChange( nameof( transcribeOrCancelEnabled ) );
@@ -69,7 +69,7 @@ namespace TranscribeFile.ViewModels {
 			}
 
 			string path = audioPath;
-			if( !File.Exists( path ) ) {
+			if ( !File.Exists( path ) ) {
 				MessageBox.Show( window, "The input audio file is missing", "Unable to transcribe", MessageBoxButton.OK, MessageBoxImage.Information );
 				return;
 			}
@@ -78,7 +78,7 @@ namespace TranscribeFile.ViewModels {
 			try {
 				// Values of an open options window are tried before they are saved
 				options = optionsWindow?.currentOptions ?? OptionsModel.load( owner.registryKey );
-			} catch( Exception ex ) {
+			} catch ( Exception ex ) {
 				reportTranscribeException( ex, "Unable to transcribe" );
 				return;
 			}
@@ -103,7 +103,7 @@ namespace TranscribeFile.ViewModels {
 			Exception? failure = null;
 			try {
 				await job;
-			} catch( Exception ex ) {
+			} catch ( Exception ex ) {
 				failure = ex;
 			}
 			cancelJob = null;
@@ -111,12 +111,12 @@ namespace TranscribeFile.ViewModels {
 			testSink.cancel = default;
 			enableGui( true );
 			// A failure after cancellation was asked for is the cancellation itself
-			if( failure != null && !cts.IsCancellationRequested ) reportTranscribeException( failure, "Unable to transcribe" );
+			if ( failure != null && !cts.IsCancellationRequested ) reportTranscribeException( failure, "Unable to transcribe" );
 			cts.Dispose();
 		}
 
 		void iTranscribeVM.advancedOptions() {
-			if( optionsWindow != null ) optionsWindow.bringToFront();
+			if ( optionsWindow != null ) optionsWindow.bringToFront();
 			else optionsWindow = TranscribeOptionsPopup.showDialog( window, owner.registryKey, this );
 		}
 
@@ -126,16 +126,16 @@ namespace TranscribeFile.ViewModels {
 		void iTranscribeVM.copyText( bool formatted, eCopySource what, TranscribedSegment? segment ) {
 			string? text = formatted ? richText( what, segment ) : plainText( what, segment );
 			// Nothing transcribed yet, or no segment under the menu
-			if( string.IsNullOrEmpty( text ) ) return;
+			if ( string.IsNullOrEmpty( text ) ) return;
 
-			if( !formatted ) Clipboard.SetText( text );
+			if ( !formatted ) Clipboard.SetText( text );
 			else Clipboard.SetText( text, what == eCopySource.All ? TextDataFormat.Rtf : TextDataFormat.Html );
 		}
 
 		string? richText( eCopySource what, TranscribedSegment? segment ) {
-			if( what == eCopySource.All ) return testSink.makeRichText();
-			if( segment == null ) return null;
-			if( what == eCopySource.Window ) return testSink.makeHtmlForClipboard( segment.segment.windowIndex );
+			if ( what == eCopySource.All ) return testSink.makeRichText();
+			if ( segment == null ) return null;
+			if ( what == eCopySource.Window ) return testSink.makeHtmlForClipboard( segment.segment.windowIndex );
 			return testSink.segmentHtmlForClipboard( segment );
 		}
 
@@ -144,13 +144,13 @@ namespace TranscribeFile.ViewModels {
 		/// </summary>
 		string plainText( eCopySource what, TranscribedSegment? segment ) {
 			var sb = new StringBuilder();
-			foreach( TranscribedSegment ts in testSink.segments ) {
+			foreach ( TranscribedSegment ts in testSink.segments ) {
 				bool copy = what switch {
 					eCopySource.All => true,
 					eCopySource.Window => ts.segment.windowIndex == segment?.segment.windowIndex,
 					_ => ts == segment,
 				};
-				if( copy ) sb.AppendLine( ts.segment.segmentText.Trim() );
+				if ( copy ) sb.AppendLine( ts.segment.segmentText.Trim() );
 			}
 			return sb.ToString();
 		}
@@ -161,14 +161,14 @@ namespace TranscribeFile.ViewModels {
 		async void iTranscribeVM.actNext() {
 			// Options changed in a window still open apply to the batch too
 			try {
-				if( optionsWindow is { changedMade: true } w ) w.saveCurrent();
-			} catch( Exception ex ) {
+				if ( optionsWindow is { changedMade: true } w ) w.saveCurrent();
+			} catch ( Exception ex ) {
 				reportTranscribeException( ex, "Unable to save the preferences" );
 				return;
 			}
 
 			// Next during a test cancels it, and waits for it to end
-			if( cancelJob is { } cts ) {
+			if ( cancelJob is { } cts ) {
 				Task? t = transcribeTask;
 				cts.Cancel();
 				nextButtonEnabled = false;

@@ -51,15 +51,15 @@ namespace TranscribeFile.ViewModels {
 		public bool idle => cancelJob == null;
 
 		public async void actTranscribe() {
-			if( cancelJob != null ) return;
-			if( inputFiles.collection.Count == 0 ) {
+			if ( cancelJob != null ) return;
+			if ( inputFiles.collection.Count == 0 ) {
 				MessageBox.Show( window, "Please add the audio files to transcribe.", BatchJob.title, MessageBoxButton.OK, MessageBoxImage.Information );
 				return;
 			}
 
 			using BatchJob job = transcribe.isWhisper ? new WhisperBatchJob( this ) : new VoxtralBatchJob( this );
 			string? error = job.validateInputs();
-			if( error != null ) {
+			if ( error != null ) {
 				MessageBox.Show( window, error, BatchJob.title, MessageBoxButton.OK, MessageBoxImage.Warning );
 				return;
 			}
@@ -73,11 +73,11 @@ namespace TranscribeFile.ViewModels {
 			try {
 				JobResult result = await jobTask;
 				transcribed = true;
-				if( !cts.IsCancellationRequested )
+				if ( !cts.IsCancellationRequested )
 					MessageBox.Show( window, result.summary(), BatchJob.title, MessageBoxButton.OK, MessageBoxImage.Information );
-			} catch( Exception ex ) {
+			} catch ( Exception ex ) {
 				// A job the user cancelled, with the button or the stream-selection dialog, fails as it should; that's no news
-				if( !cts.IsCancellationRequested && ex is not OperationCanceledException )
+				if ( !cts.IsCancellationRequested && ex is not OperationCanceledException )
 					ViewUtils.reportFail( window, ex, "Unable to transcribe" );
 			} finally {
 				cancelJob = null;
@@ -93,20 +93,20 @@ namespace TranscribeFile.ViewModels {
 			dlg.Title = "Add audio files";
 			dlg.Filter = InputFilesVM.fileDialogFilter;
 			dlg.Multiselect = true;
-			if( dlg.ShowDialog( window ) == true ) inputFiles.add( dlg.FileNames );
+			if ( dlg.ShowDialog( window ) == true ) inputFiles.add( dlg.FileNames );
 		}
 
 		public void browseAudioFolder() {
 			var dlg = new OpenFolderDialog();
 			dlg.Title = "Add the audio files of a folder";
-			if( dlg.ShowDialog( window ) == true ) inputFiles.addFolder( dlg.FolderName );
+			if ( dlg.ShowDialog( window ) == true ) inputFiles.addFolder( dlg.FolderName );
 		}
 
 		public void browseOutputFolder() {
 			var dlg = new OpenFolderDialog();
 			dlg.Title = "Output folder";
-			if( specifiedOutput ) dlg.InitialDirectory = outputFolder;
-			if( dlg.ShowDialog( window ) != true ) return;
+			if ( specifiedOutput ) dlg.InitialDirectory = outputFolder;
+			if ( dlg.ShowDialog( window ) != true ) return;
 
 			outputFolder = dlg.FolderName;
 			NotifyOfPropertyChange( nameof( outputFolder ) );

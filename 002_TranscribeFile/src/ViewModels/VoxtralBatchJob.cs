@@ -42,7 +42,7 @@ namespace TranscribeFile.ViewModels {
 		void iTextSink.segmentEdge( bool begin, TimeSpan timestamp ) {
 			throwWhenCancelled();
 			// As in the test view, words are kept until the segment ends
-			if( !begin ) {
+			if ( !begin ) {
 				destination.addSegment( new Segment( segmentStart, timestamp, Encoding.UTF8.GetString( text.ToArray() ) ) );
 				text.Clear();
 			}

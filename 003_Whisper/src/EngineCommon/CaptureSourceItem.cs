@@ -10,7 +10,7 @@ namespace EngineCommon
 		public CaptureDeviceRole role { get; }
 		readonly string displayName;
 
-		public CaptureSourceItem( in CaptureDevice device )
+		public CaptureSourceItem(in CaptureDevice device)
 		{
 			backend = device.backend;
 			endpoint = device.endpoint;

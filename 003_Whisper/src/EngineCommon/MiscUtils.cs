@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Reflection;
 
 namespace EngineCommon
 {
@@ -41,20 +40,13 @@ namespace EngineCommon
 		}
 
 		/// <summary>
-		/// The exception that tells what failed, from inside the wrappers of a type initializer, a
-		/// reflection call or a task with a single failure.
+		/// The exception that tells what failed, from inside the wrappers of type initializers.
 		/// </summary>
 		public static Exception unwrap(this Exception ex)
 		{
-			while(true)
-			{
-				if(ex is TypeInitializationException or TargetInvocationException && ex.InnerException != null)
-					ex = ex.InnerException;
-				else if(ex is AggregateException ae && ae.InnerExceptions.Count == 1)
-					ex = ae.InnerExceptions[0];
-				else
-					return ex;
-			}
+			while(ex is TypeInitializationException && ex.InnerException != null)
+				ex = ex.InnerException;
+			return ex;
 		}
 	}
 }

@@ -38,7 +38,7 @@ namespace EngineCommon
 		/// <summary>
 		/// The audio tracks of a media file, without decoding it.
 		/// </summary>
-		public unsafe iAudioTrack[] audioFileInfo(string path, out TimeSpan duration)
+		public iAudioTrack[] audioFileInfo(string path, out TimeSpan duration)
 		{
 			iAudioTrack[] tracks = Array.Empty<iAudioTrack>();
 			// The engine calls this during audioFileInfo; the records it points at are only valid
@@ -47,11 +47,7 @@ namespace EngineCommon
 			{
 				try
 				{
-					var span = new ReadOnlySpan<AudioTrackInterop>((void*)rsi, count);
-					var result = new iAudioTrack[count];
-					for( int i = 0; i < count; i++ )
-						result[i] = span[i].createTrack();
-					tracks = result;
+					tracks = AudioTrackInterop.createTracks(rsi, count);
 					return 0;
 				}
 				catch( Exception ex )

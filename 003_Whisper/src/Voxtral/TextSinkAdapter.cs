@@ -70,11 +70,7 @@ namespace Voxtral
 
             int iTextSinkInterop2.selectAudioTrack(nint tracks, int tracksCount)
             {
-                var span = new ReadOnlySpan<AudioTrackInterop>((void*)checked((nuint)tracks), tracksCount);
-                var arr = new iAudioTrack[tracksCount];
-                for (int i = 0; i < tracksCount; i++)
-                    arr[i] = span[i].createTrack();
-                return sink.selectAudioTrack(arr);
+                return sink.selectAudioTrack(AudioTrackInterop.createTracks(tracks, tracksCount));
             }
 
             void iTextSinkInterop2.onFileBegin(long duration)

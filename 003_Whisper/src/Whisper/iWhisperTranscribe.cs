@@ -8,7 +8,8 @@ using System.Runtime.InteropServices;
 namespace Whisper;
 
 /// <summary>
-/// A loaded Whisper model, implemented natively.
+/// A loaded Whisper model, implemented natively. No file gives the engine's IID or method order;
+/// both are this project's own.
 /// </summary>
 [ComInterface ("e7b41f08-3869-4c55-81c5-d156451e7a9f", eMarshalDirection.ToManaged)]
 public interface iWhisperTranscribe : IDisposable

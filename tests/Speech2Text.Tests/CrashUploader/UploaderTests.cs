@@ -64,7 +64,7 @@ public sealed class UploaderTests: IDisposable
 		using var fs = write(data);
 		var name = HashSum.compute(fs);
 		using var server = new Server(Path.Combine(dir, "server"));
-		server.Start();
+		server.start();
 		if(partial > 0)
 			File.WriteAllBytes(server.uploadPath(name.bytes), data[..partial]);
 
@@ -87,7 +87,7 @@ public sealed class UploaderTests: IDisposable
 	{
 		using var fs = write(new byte[100]);
 		using var server = new Tampered(Path.Combine(dir, "server"), at, rehash);
-		server.Start();
+		server.start();
 		var client = new UploaderClient(server.url, new Progress());
 		var ex = Assert.Throws<ArgumentException>(() => client.initialise(HashSum.compute(fs), fs.Length));
 		Assert.StartsWith(message, ex.Message);

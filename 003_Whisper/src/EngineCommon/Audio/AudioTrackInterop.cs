@@ -31,5 +31,17 @@ namespace EngineCommon.Audio
 		}
 
 		public iAudioTrack createTrack() { return new AudioTrack(this); }
+
+		/// <summary>
+		/// Managed tracks of the engine's array of records, copied while the records are valid.
+		/// </summary>
+		public static unsafe iAudioTrack[] createTracks(nint tracks, int count)
+		{
+			var span = new System.ReadOnlySpan<AudioTrackInterop>((void*)tracks, count);
+			var arr = new iAudioTrack[count];
+			for (int i = 0; i < count; i++)
+				arr[i] = span[i].createTrack();
+			return arr;
+		}
 	}
 }

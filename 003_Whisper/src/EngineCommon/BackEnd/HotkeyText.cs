@@ -11,7 +11,7 @@ namespace EngineCommon.BackEnd
 			/// <summary> Drawn with the symbol font </summary>
 			public readonly bool isSymbol;
 
-			public Slice( string text, bool isSymbol )
+			public Slice(string text, bool isSymbol)
 			{
 				this.text = text;
 				this.isSymbol = isSymbol;
@@ -21,7 +21,7 @@ namespace EngineCommon.BackEnd
 		public IReadOnlyList<Slice> slices { get; }
 		public string? device { get; }
 
-		public HotkeyText( IReadOnlyList<Slice> slices, string? device )
+		public HotkeyText(IReadOnlyList<Slice> slices, string? device)
 		{
 			this.slices = slices;
 			this.device = device;

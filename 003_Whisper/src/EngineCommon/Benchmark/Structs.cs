@@ -13,7 +13,8 @@ namespace EngineCommon.Benchmark
         public readonly GpuInformation info;
     }
     /// <summary>
-    /// One test of a benchmark; opaque, as managed code only passes it on.
+    /// One test of a benchmark; opaque, as managed code only passes it on. No file gives its
+    /// layout, so the fields after it in BenchmarkResult sit where the engine's may not.
     /// </summary>
     public readonly struct BenchmarkTest
     {

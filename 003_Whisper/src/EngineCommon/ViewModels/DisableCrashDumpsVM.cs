@@ -50,7 +50,7 @@ public sealed class DisableCrashDumpsVM {
 		return key?.getBool(valName)==true;
 	}
 
-	static string localPath() {
+	internal static string localPath() {
 		return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Speech to Text", "Minidump");
 	}
 

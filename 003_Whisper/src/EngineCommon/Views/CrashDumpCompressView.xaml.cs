@@ -31,7 +31,7 @@ namespace EngineCommon.Views {
         public Task pendingTask => tcs.Task;
 
         static bool anyDumps() {
-            string folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), NvAftermathFolder.profileFolder, "Minidump");
+            string folder = DisableCrashDumpsVM.localPath();
             return Directory.Exists(folder) && Directory.EnumerateFiles(folder, "*.dmp").Any();
         }
 

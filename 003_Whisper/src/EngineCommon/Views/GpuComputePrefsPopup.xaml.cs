@@ -33,7 +33,7 @@ namespace EngineCommon.Views {
         /// <summary>
         /// Goes through the text box, whose binding sets the value and updates the buttons.
         /// </summary>
-        void stepQueueDepth(int delta) {
+        private void stepQueueDepth(int delta) {
             if (DataContext is GpuComputePrefsVM xref)
                 tbQueueDepth.Text = (xref.queueDepth.display + delta).ToString();
         }

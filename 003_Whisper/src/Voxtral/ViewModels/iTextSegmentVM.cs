@@ -8,7 +8,7 @@ namespace Voxtral.ViewModels;
 /// Segment shown by VoxtralTextView; textUpdated is raised on the UI thread when words are added.
 /// </summary>
 public interface iTextSegmentVM
-{
+	{
 	iTextHost owner { get; }
 
 	event Action<iTextSegmentVM> textUpdated;
@@ -16,7 +16,7 @@ public interface iTextSegmentVM
 	/// <summary>
 	/// Adds the words the text block doesn't show yet, or rebuilds it when the prefs have changed.
 	/// </summary>
-	void makeText( TextBlock textBlock, TextViewPrefs viewPrefs, bool timestamps );
+	void makeText (TextBlock textBlock, TextViewPrefs viewPrefs, bool timestamps);
 
-	void appendPlain( StringBuilder sb );
-}
+	void appendPlain (StringBuilder sb);
+	}

@@ -41,13 +41,9 @@ public sealed class TextSinkConsumer : iTextSinkInterop
         sink.onNewText(this.segments);
     }
 
-    unsafe int iTextSinkInterop.selectAudioTrack(nint tracks, int tracksCount)
+    int iTextSinkInterop.selectAudioTrack(nint tracks, int tracksCount)
     {
-        var span = new ReadOnlySpan<AudioTrackInterop>((void*)tracks, tracksCount);
-        var arr = new iAudioTrack[tracksCount];
-        for (int i = 0; i < tracksCount; i++)
-            arr[i] = span[i].createTrack();
-        return sink.selectAudioTrack(arr);
+        return sink.selectAudioTrack(AudioTrackInterop.createTracks(tracks, tracksCount));
     }
 
     void iTextSinkInterop.onAudioInfo(in AudioTrackInterop trackInterop, iFileProgress fileProgress)
