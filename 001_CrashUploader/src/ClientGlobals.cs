@@ -14,9 +14,10 @@ internal sealed class ClientGlobals
 {
 	/// <summary>
 	/// The server's ECDSA P-521 public key, SubjectPublicKeyInfo DER. The server signs the nonce with
-	/// its private half; the stand-in in stubs/UploadServer holds that half.
+	/// its private half; the stand-in in stubs/UploadServer holds that half. UploadCrypto agrees the
+	/// upload file's key with it.
 	/// </summary>
-	private static readonly byte[] serverIdKey = Convert.FromBase64String(
+	internal static readonly byte[] serverIdKey = Convert.FromBase64String(
 		"MIGbMBAGByqGSM49AgEGBSuBBAAjA4GGAAQAsquQRk+zm9URN1ZJXJh0plkRZdmnkpTX/Dxm82mo6i0Zaae9aue9XmPuF4seSU+x" +
 		"pB3F0YKw7+FLw2J3PI8qBikAtSaYuBMqf5jo2JWU4DS9iZ82257Bbr0dK1/+y5Iryt67+FPtg6SvS99PBkhLVYjJHTDTKzRp4hOACTp0k41J8gU=");
 

@@ -29,15 +29,17 @@ internal static class UploadCrypto
 		}
 	}
 
-	private static void writeTemp(string temp, FileStream source, out HashSum id)
+	internal static void writeTemp(string temp, FileStream source, out HashSum id)
 	{
 		var hash = HashSum.compute(source);
 
 		using var ecdhLocal = ECDiffieHellman.Create(curve);
 		var publicKey = ecdhLocal.PublicKey.ExportSubjectPublicKeyInfo();
 
+		// Agreed with the server's key, so the server derives the same secret from its private half
+		// and the public key in the header.
 		using var ecdhRemote = ECDiffieHellman.Create();
-		ecdhRemote.ImportSubjectPublicKeyInfo(publicKey, out int bytesRead);
+		ecdhRemote.ImportSubjectPublicKeyInfo(ClientGlobals.serverIdKey, out int bytesRead);
 		var sharedSecret = ecdhLocal.DeriveKeyMaterial(ecdhRemote.PublicKey);
 
 		using var aes = Aes.Create();

@@ -21,7 +21,7 @@ public class Server: IDisposable
 	/// <summary>
 	/// PKCS#8 private half of the key whose public half CrashUploader's ClientGlobals holds.
 	/// </summary>
-	private const string identityKey =
+	internal const string identityKey =
 		"MIHuAgEAMBAGByqGSM49AgEGBSuBBAAjBIHWMIHTAgEBBEIBdS3kDIur2mqbmHIYpjnQ7eu84KdRpsemjEoCxG4k7LXfzsS4trA0" +
 		"1t2HznlACsKJOlmn5/Zhz6Umbftvre7pA7ahgYkDgYYABACyq5BGT7Ob1RE3VklcmHSmWRFl2aeSlNf8PGbzaajqLRlpp71q571e" +
 		"Y+4Xix5JT7GkHcXRgrDv4UvDYnc8jyoGKQC1Jpi4Eyp/mOjYlZTgNL2JnzbbnsFuvR0rX/7LkivK3rv4U+2DpK9L308GSEtViMkd" +

@@ -76,6 +76,7 @@ public sealed class MainWindowVM: PropertyChangedBase
 	private void refreshImpl()
 	{
 		updatedList.Clear();
+		updatesPaths.Clear();
 		foreach(var i in crashDumps)
 		{
 			if(!i.zipExists)

@@ -1,4 +1,5 @@
 using System;
+using System.Buffers.Binary;
 using System.IO;
 using System.IO.Compression;
 using System.Security.Cryptography;
@@ -76,6 +77,29 @@ public sealed class UploaderTests: IDisposable
 
 		Assert.Equal(1.0, progress.value);
 		Assert.Equal(data, File.ReadAllBytes(server.uploadPath(name.bytes)));
+	}
+
+	/// <summary>
+	/// The server decrypts an upload file with its private key and the client key in the header.
+	/// </summary>
+	[Fact]
+	public void uploadFileDecryptsWithTheServerKey()
+	{
+		byte[] data = RandomNumberGenerator.GetBytes(5000);
+		using var source = write(data);
+		string path = Path.Combine(dir, "dump.enc");
+		UploadCrypto.writeTemp(path, source, out _);
+
+		byte[] file = File.ReadAllBytes(path);
+		int keyLength = BinaryPrimitives.ReadUInt16LittleEndian(file.AsSpan(80));
+		int ivLength = BinaryPrimitives.ReadUInt16LittleEndian(file.AsSpan(82));
+		using var server = ECDiffieHellman.Create();
+		server.ImportPkcs8PrivateKey(Convert.FromBase64String(Server.identityKey), out _);
+		using var client = ECDiffieHellman.Create();
+		client.ImportSubjectPublicKeyInfo(file.AsSpan(84, keyLength), out _);
+		using var aes = Aes.Create();
+		aes.Key = SHA256.HashData(server.DeriveKeyMaterial(client.PublicKey));
+		Assert.Equal(data, aes.DecryptCbc(file.AsSpan(84 + keyLength + ivLength), file.AsSpan(84 + keyLength, ivLength)));
 	}
 
 	[Theory]
