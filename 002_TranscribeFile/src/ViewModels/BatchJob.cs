@@ -263,8 +263,9 @@ namespace TranscribeFile.ViewModels {
 
 						file.setState( eFileState.Completed, status.ToString() );
 					}
-				} catch ( Exception ex ) {
-					// One file failing is recorded and the loop moves on to the next file.
+				} catch ( Exception ex ) when ( !cancelJob.IsCancellationRequested ) {
+					// One file failing is recorded and the loop moves on to the next file; a
+					// cancelled job fails as a whole, even in its last file.
 					file.setFailed( "Unable to transcribe", ex );
 				} finally {
 					destination = null;

@@ -61,9 +61,8 @@ namespace TranscribeFile.ViewModels
             this.fileProgress = new FileProgressVM(this.dispatcher);
 
             this.maxSegmentSilence = 1.5;
-            // Only values in [0, 65535) are accepted; 65535 itself would mean "no limit" and is
-            // rejected here, as are negatives.
-            if (EngineCommon.RegistryExt.getDword(owner.registryKey, "maxSegmentSilence") is { } sec && sec >= 0 && sec < ushort.MaxValue)
+            // Only values in [0, 65535] are accepted; 65535 is the saved form of zero seconds.
+            if (EngineCommon.RegistryExt.getDword(owner.registryKey, "maxSegmentSilence") is { } sec && sec >= 0 && sec <= ushort.MaxValue)
                 maxSegmentSilenceMs = unchecked((ushort)sec);
 
             this.taskReg = EngineCommon.ViewModels.PendingTask.register(tcsResult);

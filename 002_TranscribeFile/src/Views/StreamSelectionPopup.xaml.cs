@@ -65,8 +65,8 @@ namespace TranscribeFile.Views {
 		void comboBox_Loaded( object sender, RoutedEventArgs e ) {
 			if ( !( sender is ComboBox combo ) ) return;
 
-			// The handler stays attached after the width is set, so a later ItemsSource change
-			// recomputes the minimum width.
+			// The value-changed handler stays attached until the combo box unloads, so a later
+			// ItemsSource change recomputes the minimum width.
 			if ( setComoboxMinWidth( combo ) ) return;
 
 			// an ItemsSource wasn't assigned yet; wait until it is and then calculate the minimum width
@@ -74,6 +74,8 @@ namespace TranscribeFile.Views {
 				typeof( ItemsControl ) );
 
 			dpd.AddValueChanged( combo, itemsAssigned );
+			// The descriptor would otherwise keep the combo box and this window alive
+			combo.Unloaded += ( s, a ) => dpd.RemoveValueChanged( combo, itemsAssigned );
 		}
 
 		void itemsAssigned( object sender, System.EventArgs e ) {
