@@ -36,7 +36,7 @@ namespace ComLight
 		unsafe void addRef() =>
 			((delegate* unmanaged[Stdcall]<IntPtr, uint>)m_addRef)(m_nativePointer);
 
-		/// <summary>Keep the native object alive for the rest of the process, even after Dispose</summary>
+		/// <summary>Add a reference to the native object that this proxy never releases, even at Dispose</summary>
 		public void retainObject() => addRef();
 
 		/// <summary>Release the reference this proxy holds; later calls do nothing</summary>

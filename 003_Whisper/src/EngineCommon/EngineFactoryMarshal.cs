@@ -22,7 +22,11 @@ namespace EngineCommon
             // Only a proxy wrapping a native object has a pointer to hand back. A purely managed
             // implementation has no native side, so it is rejected.
             if (obj is ComLight.RuntimeClass proxy)
+            {
+                if (addRef)
+                    proxy.retainObject();
                 return proxy.nativePointer;
+            }
             throw new System.NotSupportedException("EngineCommon.iEngineFactory doesn't support managed to native marshaling direction");
         }
         internal static readonly System.Guid s_iid = new System.Guid("c57bbabc-f8dd-42c9-89b7-ba9ed939bf17");

@@ -18,7 +18,11 @@ namespace EngineCommon
             if (obj==default)
                 return default;
             if (obj is ComLight.RuntimeClass proxy)
+            {
+                if (addRef)
+                    proxy.retainObject();
                 return proxy.nativePointer;
+            }
             throw new System.NotSupportedException("EngineCommon.iGameChatSession doesn't support managed to native marshaling direction");
         }
         internal static readonly System.Guid s_iid = new System.Guid("2804ba8a-3d8e-4fe6-b9db-36b2e97cd230");

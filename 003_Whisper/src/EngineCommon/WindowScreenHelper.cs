@@ -36,12 +36,15 @@ namespace EngineCommon
                              - window.Height;
             }
 
-            // Then push the window off each taskbar area. Device-independent WPF units are
-            // compared with pixel rectangles from WinForms.
+            // Then push the window off each taskbar area. The window's device-independent WPF
+            // units are scaled to the pixels of the WinForms rectangles, and each move back.
+            var dpi = System.Windows.Media.VisualTreeHelper.GetDpi(window);
             foreach(var screen in GetTaskBarLocationPerScreen())
             {
                 var rect = new Rectangle
-                    ((int)window.Left, (int)window.Top, (int)window.Width, (int)window.Height);
+                    ((int)(window.Left * dpi.DpiScaleX), (int)(window.Top * dpi.DpiScaleY),
+                     (int)(window.Width * dpi.DpiScaleX), (int)(window.Height * dpi.DpiScaleY));
+                var monitor = System.Windows.Forms.Screen.FromRectangle(screen).Bounds;
 
                 // At most 24 steps per taskbar, so a window that can never clear it does not loop
                 // forever.
@@ -53,27 +56,28 @@ namespace EngineCommon
                     var intersect = Rectangle.Intersect(screen, rect);
 
                     // The window moves sideways only when the overlap is narrower than the window
-                    // or fully inside the taskbar; a bar at x 0 pushes right, otherwise left.
-                    if(intersect.Width < window.Width || screen.Contains(rect))
+                    // or fully inside the taskbar; a bar at its monitor's left edge pushes right,
+                    // otherwise left.
+                    if(intersect.Width < rect.Width || screen.Contains(rect))
                     {
-                        if(screen.Left == 0)
-                            window.Left += intersect.Width;
-                        else window.Left -= intersect.Width;
+                        if(screen.Left == monitor.Left)
+                            window.Left += intersect.Width / dpi.DpiScaleX;
+                        else window.Left -= intersect.Width / dpi.DpiScaleX;
                     }
 
-                    if(intersect.Height < window.Height || screen.Contains(rect))
+                    if(intersect.Height < rect.Height || screen.Contains(rect))
                     {
-                        if(screen.Top == 0)
-                            window.Top += intersect.Height;
-                        else window.Top -= intersect.Height;
+                        if(screen.Top == monitor.Top)
+                            window.Top += intersect.Height / dpi.DpiScaleY;
+                        else window.Top -= intersect.Height / dpi.DpiScaleY;
                     }
 
                     // The rectangle is rebuilt after each move so the next intersection test uses
                     // the new position.
-                    rect.X = (int)window.Left;
-                    rect.Y = (int)window.Top;
-                    rect.Width = (int)window.Width;
-                    rect.Height = (int)window.Height;
+                    rect.X = (int)(window.Left * dpi.DpiScaleX);
+                    rect.Y = (int)(window.Top * dpi.DpiScaleY);
+                    rect.Width = (int)(window.Width * dpi.DpiScaleX);
+                    rect.Height = (int)(window.Height * dpi.DpiScaleY);
                 }
             }
         }

@@ -68,6 +68,8 @@ namespace Voxtral
             // managed implementation throws.
             if (obj is RuntimeClass r)
             {
+                if (addRef)
+                    r.retainObject();
                 return r.nativePointer;
             }
             throw new NotSupportedException("Voxtral.iVoxtralTranscribe doesn't support managed to native marshaling direction");

@@ -91,15 +91,18 @@ namespace Whisper {
 			}
 
 			private IntPtr hookFunc(IntPtr hwnd, int msg, IntPtr wParam, IntPtr lParam, ref bool handled) {
+				// A hook may send another message, which re-enters here while an outer call still
+				// enumerates hooksList; that inner call takes a list of its own.
+				var list = hooksList.Count == 0 ? hooksList : new List<iWindowMessageHook>();
 				try {
 					if (hooks.Count <= 0) {
 						handled = false;
 						return IntPtr.Zero;
 					}
 					// Arbitrary code may mingle with 'hooks' collection while this is going on.
-					hooksList.Clear();
-					hooksList.AddRange(hooks);
-					foreach (var hook in hooksList) {
+					list.Clear();
+					list.AddRange(hooks);
+					foreach (var hook in list) {
 						// Check for `null` (not handled).
 						if (hook.windowMessageHook(hwnd, msg, wParam, lParam) is IntPtr r) {
 							handled = true;
@@ -118,7 +121,7 @@ namespace Whisper {
 				finally {
 					// Cleared in finally so the snapshot holds no hook references between
 					// messages.
-					hooksList.Clear();
+					list.Clear();
 				}
 			}
 		}

@@ -132,6 +132,9 @@ namespace WhisperClient
 
 			if (obj is ComLight.RuntimeClass nativeObject)
 			{
+				// The reference that native code will release
+				if (addRef)
+					nativeObject.retainObject();
 				return nativeObject.nativePointer;
 			}
 

@@ -85,7 +85,15 @@ namespace WhisperClient
 			// The pending request is registered before the call so a response that arrives during
 			// the call still finds it.
 			var task = createRequest<AuthLinkResponse>();
-			client.authLink(in packet);
+			try
+			{
+				client.authLink(in packet);
+			}
+			catch
+			{
+				dropRequest();
+				throw;
+			}
 			return task;
 		}
 
@@ -97,7 +105,15 @@ namespace WhisperClient
 			};
 
 			var task = createRequest<ForgotPasswordResponse>();
-			client.forgotPassword(in packet);
+			try
+			{
+				client.forgotPassword(in packet);
+			}
+			catch
+			{
+				dropRequest();
+				throw;
+			}
 			return task;
 		}
 
@@ -111,7 +127,15 @@ namespace WhisperClient
 			};
 
 			var task = createRequest<NewUserResponse>();
-			client.newUser(in packet);
+			try
+			{
+				client.newUser(in packet);
+			}
+			catch
+			{
+				dropRequest();
+				throw;
+			}
 			return task;
 		}
 
@@ -124,7 +148,15 @@ namespace WhisperClient
 			};
 
 			var task = createRequest<SetDisplayNameResponse>();
-			client.setDisplayName(in packet);
+			try
+			{
+				client.setDisplayName(in packet);
+			}
+			catch
+			{
+				dropRequest();
+				throw;
+			}
 			return task;
 		}
 
@@ -139,7 +171,15 @@ namespace WhisperClient
 			};
 
 			var task = createRequest<SigninResponse>();
-			client.signin(in packet);
+			try
+			{
+				client.signin(in packet);
+			}
+			catch
+			{
+				dropRequest();
+				throw;
+			}
 			return task;
 		}
 
@@ -152,7 +192,15 @@ namespace WhisperClient
 			};
 
 			var task = createRequest<SigninResponse>();
-			client.refreshAccount(in packet);
+			try
+			{
+				client.refreshAccount(in packet);
+			}
+			catch
+			{
+				dropRequest();
+				throw;
+			}
 			return task;
 		}
 
@@ -164,7 +212,15 @@ namespace WhisperClient
 			};
 
 			var task = createRequest<SignoutResponse>();
-			client.signout(in packet);
+			try
+			{
+				client.signout(in packet);
+			}
+			catch
+			{
+				dropRequest();
+				throw;
+			}
 			return task;
 		}
 
@@ -176,7 +232,15 @@ namespace WhisperClient
 			};
 
 			var task = createRequest<ValidateMailResponse>();
-			client.validateMail(in packet);
+			try
+			{
+				client.validateMail(in packet);
+			}
+			catch
+			{
+				dropRequest();
+				throw;
+			}
 			return task;
 		}
 
@@ -299,6 +363,15 @@ namespace WhisperClient
 			((PendingRequest<T>)pending).setResult(in obj);
 		}
 
+		/// <summary>
+		/// Frees the slot of a request whose call threw, so the request never went out and the next
+		/// one can be made.
+		/// </summary>
+		void dropRequest()
+		{
+			Interlocked.Exchange(ref pending, null);
+		}
+
 		Task<T> createRequest<T>()
 		{
 			var request = new PendingRequest<T>();
@@ -339,7 +412,15 @@ namespace WhisperClient
 		{
 			var client = this.client!;
 			var task = createRequest<Byte[]>();
-			client.anonEvaluation(in machine, packedVersion);
+			try
+			{
+				client.anonEvaluation(in machine, packedVersion);
+			}
+			catch
+			{
+				dropRequest();
+				throw;
+			}
 			return task;
 		}
 
@@ -347,7 +428,15 @@ namespace WhisperClient
 		{
 			var client = this.client!;
 			var task = createRequest<Byte[]>();
-			client.issueLicense(in body);
+			try
+			{
+				client.issueLicense(in body);
+			}
+			catch
+			{
+				dropRequest();
+				throw;
+			}
 			return task;
 		}
 

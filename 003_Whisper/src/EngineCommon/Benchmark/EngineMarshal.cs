@@ -204,6 +204,8 @@ namespace EngineCommon.Benchmark
                 // implementation throws.
                 if (obj is RuntimeClass wrapped)
                 {
+                    if (addRef)
+                        wrapped.retainObject();
                     return wrapped.nativePointer;
                 }
                 else

@@ -22,7 +22,11 @@ namespace EngineCommon.Progress
 				return default;
 			RuntimeClass rco = obj as RuntimeClass;
 			if (rco != null)
+			{
+				if (addRef)
+					rco.retainObject();
 				return rco.nativePointer;
+			}
 
 			// Only proxies of native objects can be passed back; managed implementations throw.
 			throw new NotSupportedException("EngineCommon.Progress.iFileProgress doesn't support managed to native marshaling direction");

@@ -30,6 +30,8 @@ namespace EngineCommon.Stats
             {
                 if (obj is RuntimeClass wrapped)
                 {
+                    if (addRef)
+                        wrapped.retainObject();
                     return wrapped.nativePointer;
                 }
                 else

@@ -131,13 +131,17 @@ internal sealed class CrashDumpVM: PropertyChangedBase {
 		int total = 0;
 		int uploaded = 0;
 		foreach( var fn in Directory.EnumerateFiles(dumpFolder, "*.zip") ) {
-			using var file = File.OpenRead(fn);
-			// Every zip is opened, so a corrupt or locked archive throws out of the scan.
-			using var zip = new ZipArchive(file, ZipArchiveMode.Read);
-			++total;
-			// The uploaded state is recorded as a marker entry inside the archive itself.
-			if( zip.GetEntry("uploaded.bin") is not null )
-				++uploaded;
+			try {
+				using var file = File.OpenRead(fn);
+				// A corrupt or locked archive is left out, as the uploader leaves it out.
+				using var zip = new ZipArchive(file, ZipArchiveMode.Read);
+				++total;
+				// The uploaded state is recorded as a marker entry inside the archive itself.
+				if( zip.GetEntry("uploaded.bin") is not null )
+					++uploaded;
+			} catch( Exception ) {
+				/* bad or locked archive file */
+			}
 		}
 		return new DumpStats(total, uploaded);
 	}

@@ -53,6 +53,9 @@ public sealed class DebugLogVM: PropertyChangedBase {
 	}
 
 	internal void save() {
+		// Under an administrator block the user value is left unchanged in the registry.
+		if( !enabled )
+			return;
 		var val = m_selected.value;
 		var key = WhisperRegistry.key;
 		// The default value is stored by deleting the registry value, so absence and Default read

@@ -196,6 +196,9 @@ public sealed class GpuComputePrefsVM: PropertyChangedBase, iGpuPrefsView {
 		perfMode.reset(PerformanceMode.Balanced);
 		shaderModel.reset(default);
 		amdBitcast.reset(Options.AmdFp16Bitcast.Auto);
+		// The defaults and the aftermath option follow the first adapter too.
+		prefsReset.setAdapter(m_selectedAdapter);
+		nvAftermath.setAdapter(m_selectedAdapter);
 		Refresh();
 	}
 

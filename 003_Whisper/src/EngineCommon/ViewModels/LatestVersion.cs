@@ -55,7 +55,7 @@ namespace EngineCommon.ViewModels
         public static async Task<LatestVersion> queryLatest(CancellationToken cancel)
         {
             var (str, tls) = await latestString(cancel);
-            var arr = str.Split('\t');
+            var arr = str.TrimEnd().Split('\t');
             return new(arr[0], arr[1], arr[2], tls);
         }
     }

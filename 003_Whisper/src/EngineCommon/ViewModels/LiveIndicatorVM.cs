@@ -47,7 +47,7 @@ namespace EngineCommon.ViewModels {
                 if ( raise ) {
                     status = status == eLiveIndicatorStatus.Blink1 ? eLiveIndicatorStatus.Blink2 : eLiveIndicatorStatus.Blink1;
 
-                    if ( ms + 256 < nextBlink ) {
+                    if ( ms < nextBlink + 256 ) {
                         nextBlink += blinkFrequency;
                     }
                     else {

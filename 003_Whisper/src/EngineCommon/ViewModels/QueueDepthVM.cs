@@ -56,6 +56,7 @@ namespace EngineCommon.ViewModels
                 currentRange = backendRanges[(byte)backend];
                 this.m_display = currentRange.clamp(desired);
                 enabled = true;
+                updateIncDec();
                 Refresh();
             }
             finally
@@ -74,6 +75,7 @@ namespace EngineCommon.ViewModels
             this.desired = desired;
             this.currentRange = backendRanges[(byte)backend];
             this.m_display = currentRange.clamp(desired);
+            updateIncDec();
             updating = true;
             try
             {

@@ -74,9 +74,10 @@ public partial class VoxtralTextView : System.Windows.Controls.UserControl
 			// Yield returns the method to the dispatcher, so rendering runs after pending layout
 			// work; the async void catch keeps exceptions off the dispatcher.
 			await System.Windows.Threading.Dispatcher.Yield( System.Windows.Threading.DispatcherPriority.Background );
-			// By this point the context may have changed again; u is still the segment this call
-			// captured.
-			segment_textUpdated( u );
+			// By this point the context may have changed again; only the segment still shown is
+			// rendered.
+			if( currentSegment == u )
+				segment_textUpdated( u );
 		} catch( Exception err ) {
 			Cgml.Logger.Warning( "VoxtralTextView.dataContextChanged: " + err.Message.Trim() );
 		}

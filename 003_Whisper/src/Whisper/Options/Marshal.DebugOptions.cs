@@ -67,9 +67,11 @@ namespace Whisper.Options
 			}
 
 			// Only objects that already wrap a native pointer can go back; the pointer is returned
-			// as is and the addRef flag is not used here.
+			// with a reference added when addRef asks for one.
 			if (obj is ComLight.RuntimeClass nativeObject)
 			{
+				if (addRef)
+					nativeObject.retainObject();
 				return nativeObject.nativePointer;
 			}
 

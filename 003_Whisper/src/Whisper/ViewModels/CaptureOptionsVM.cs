@@ -34,8 +34,7 @@ namespace Whisper.ViewModels {
 			} else
 			{
 				m_qualityMode = fixedQualityMode.Value;
-				// A fixed mode hides the selector; load() can still overwrite m_qualityMode from
-				// the registry.
+				// A fixed mode hides the selector, and load() keeps it.
 				visModeSelector = Visibility.Collapsed;
 			}
 		}
@@ -145,8 +144,9 @@ namespace Whisper.ViewModels {
 		}
 
 		protected override void load(RegistryKey key) {
-			// Each value is applied only when present, leaving constructor defaults otherwise.
-			if (key.getDword("qualityMode") is int dword)
+			// Each value is applied only when present, leaving constructor defaults otherwise; a
+			// fixed mode is not replaced.
+			if (visModeSelector == Visibility.Visible && key.getDword("qualityMode") is int dword)
 				m_qualityMode = dword != 0;
 			string? lang = key.getLanguage();
 			if (lang != null) {
