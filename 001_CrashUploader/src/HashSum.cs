@@ -26,9 +26,9 @@ internal readonly struct HashSum
 	/// </summary>
 	public static HashSum compute(FileStream stream)
 	{
-		using var sha256 = SHA512.Create();
+		using var sha512 = SHA512.Create();
 		stream.Seek(0, SeekOrigin.Begin);
-		return new HashSum(sha256.ComputeHash(stream));
+		return new HashSum(sha512.ComputeHash(stream));
 	}
 
 	public override string ToString()

@@ -39,7 +39,7 @@ internal static class UploadCrypto
 		// Agreed with the server's key, so the server derives the same secret from its private half
 		// and the public key in the header.
 		using var ecdhRemote = ECDiffieHellman.Create();
-		ecdhRemote.ImportSubjectPublicKeyInfo(ClientGlobals.serverIdKey, out int bytesRead);
+		ecdhRemote.ImportSubjectPublicKeyInfo(ClientGlobals.serverIdKey, out _);
 		var sharedSecret = ecdhLocal.DeriveKeyMaterial(ecdhRemote.PublicKey);
 
 		using var aes = Aes.Create();

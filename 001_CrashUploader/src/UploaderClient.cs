@@ -74,7 +74,7 @@ internal sealed partial class UploaderClient
 			throw new ArgumentException("Corrupt response bytes; SHA-256 doesn’t match");
 		// Response layout: 32-byte hash, GUID at 32, int64 offset at 48, uint16 key length at 56,
 		// and key bytes from 58 to the end.
-		var uid = new Guid(response.AsSpan(32, 16).ToArray());
+		var uid = new Guid(response.AsSpan(32, 16));
 		if(uid != MessageID.UploadResponse)
 			throw new ArgumentException("Unexpected response header");
 
@@ -153,15 +153,14 @@ internal sealed partial class UploaderClient
 			{
 				us.uploadChunk(timeoutRetry);
 				timeoutRetry = false;
-				exLocked = false;;
+				exLocked = false;
 			}
 			catch(ChunkTimeoutException)
 			{
 				timeoutRetry = true;
-				int cs = currentChunkSize;
-				if(cs > minChunkSize)
+				if(currentChunkSize > minChunkSize)
 				{
-					currentChunkSize = cs / 2;
+					currentChunkSize /= 2;
 					continue;
 				}
 				if(!exLocked)

@@ -19,19 +19,19 @@ internal static class UploaderUtils
 	/// file's first 80 bytes do not hold formatVersion followed by the zip's 64-byte hash, it is
 	/// deleted and the upload restarts. Any I/O error deletes it and cancels.
 	/// </summary>
-	public static ResumeStatus resumeStatus(CrashDumpVM i)
+	public static ResumeStatus resumeStatus(CrashDumpVM dump)
 	{
-		if(!i.zipExists)
+		if(!dump.zipExists)
 		{
-			deleteFile(i.info.pathUpload);
+			deleteFile(dump.info.pathUpload);
 			return ResumeStatus.cancel();
 		}
-		if(!File.Exists(i.info.pathUpload))
+		if(!File.Exists(dump.info.pathUpload))
 			return ResumeStatus.restart();
 		try
 		{
-			using var zip = File.OpenRead(i.info.pathZip);
-			using var uploadFile = File.OpenRead(i.info.pathUpload);
+			using var zip = File.OpenRead(dump.info.pathZip);
+			using var uploadFile = File.OpenRead(dump.info.pathUpload);
 			byte[] arr = new byte[16 + 64];
 			uploadFile.Seek(0, SeekOrigin.Begin);
 			uploadFile.ReadExactly(arr);
@@ -49,12 +49,12 @@ internal static class UploaderUtils
 			uploadFile.Dispose();
 			// The upload file handle was closed first; an open handle would make this delete fail
 			// silently.
-			deleteFile(i.info.pathUpload);
+			deleteFile(dump.info.pathUpload);
 			return ResumeStatus.restart();
 		}
 		catch
 		{
-			deleteFile(i.info.pathUpload);
+			deleteFile(dump.info.pathUpload);
 			return ResumeStatus.cancel();
 		}
 	}
@@ -88,9 +88,8 @@ internal static class UploaderUtils
 	public static void moveFile(string dest, string src)
 	{
 		const uint MOVEFILE_REPLACE_EXISTING = 0x00000001;
-		var flags = MOVEFILE_REPLACE_EXISTING;
 
-		if(MoveFileExW(src, dest, flags))
+		if(MoveFileExW(src, dest, MOVEFILE_REPLACE_EXISTING))
 			return;
 		throw new Win32Exception();
 	}

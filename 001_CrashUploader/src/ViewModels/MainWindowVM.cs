@@ -25,7 +25,7 @@ public sealed class MainWindowVM: PropertyChangedBase
 	/// <summary>
 	/// Case-insensitive because Windows paths are.
 	/// </summary>
-	private readonly HashSet<string> updatesPaths = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
+	private readonly HashSet<string> updatedPaths = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
 
 	internal MainWindowVM(Window window)
 	{
@@ -49,17 +49,16 @@ public sealed class MainWindowVM: PropertyChangedBase
 
 	private IEnumerable<CrashDumpVM> loadNew()
 	{
-		var infos = CrashLoader.findCrashDumps();
-		foreach(var info in infos)
+		foreach(var path in CrashLoader.findCrashDumps())
 		{
 			// Paths already listed keep their existing view model and its status.
-			if(updatesPaths.Contains(info))
+			if(updatedPaths.Contains(path))
 				continue;
 			CrashDumpVM vm = null;
 			try
 			{
 				// Archives that fail to load are dropped without a message.
-				vm = new CrashDumpVM(new CrashDumpInfo(info));
+				vm = new CrashDumpVM(new CrashDumpInfo(path));
 			}
 			catch
 			{
@@ -76,13 +75,13 @@ public sealed class MainWindowVM: PropertyChangedBase
 	private void refreshImpl()
 	{
 		updatedList.Clear();
-		updatesPaths.Clear();
+		updatedPaths.Clear();
 		foreach(var i in crashDumps)
 		{
 			if(!i.zipExists)
 				continue;
 			updatedList.Add(i);
-			updatesPaths.Add(i.info.pathZip);
+			updatedPaths.Add(i.info.pathZip);
 		}
 		updatedList.AddRange(loadNew());
 		updatedList.Sort();
