@@ -1,6 +1,6 @@
 // Stand-in for the maker's crash-dump upload server, which these sources don't hold: it lets the
 // tests and a local run of CrashUploader upload to this machine. It speaks the client's protocol
-// (001_CrashUploader/src/Valletra/Uploads) over HTTP POST on 127.0.0.1 only: it checks the SHA-256
+// (CrashUploader/src/Valletra/Uploads) over HTTP POST on 127.0.0.1 only: it checks the SHA-256
 // at the start of each message, answers init with the stored offset and an ECDSA P-521 signature of
 // the nonce, stores chunks at the stored offset, and keeps each upload as <folder>/<name>.upload.
 // It does not decrypt the uploads.
