@@ -67,7 +67,7 @@ private async void contentRoot_Loaded(object sender, RoutedEventArgs e)
 private async Task wizzardMain(MainWindowVM viewModel)
     {
     // The view model is disposed when the workflow ends, however it ends.
-    using var evPendingTask = viewModel;
+    using var _ = viewModel;
 
     // === Initialise this session
     bool loadLastModel  = true;

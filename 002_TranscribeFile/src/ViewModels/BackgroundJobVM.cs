@@ -39,7 +39,7 @@ namespace TranscribeFile.ViewModels {
 			bool confirmCancelJob() {
 				string message = "Transcribe job is in progress.\nDo you want to cancel the job?";
 
-				return MessageBox.Show( window, message, "Transcribe Files",
+				return MessageBox.Show( window, message, BatchJob.title,
 					MessageBoxButton.YesNo, MessageBoxImage.Question,
 					MessageBoxResult.No ) == MessageBoxResult.Yes;
 			}

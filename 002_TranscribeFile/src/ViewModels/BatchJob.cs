@@ -72,8 +72,7 @@ namespace TranscribeFile.ViewModels {
 			try {
 				Directory.CreateDirectory( outputFolder );
 			} catch ( Exception ex ) {
-				string exm = ex.Message.Trim();
-				return "Unable to create the output folder.\n" + exm;
+				return "Unable to create the output folder.\n" + ex.Message.Trim();
 			}
 
 			return null;
@@ -211,7 +210,7 @@ namespace TranscribeFile.ViewModels {
 			var engineOptions = createEngineOptions();
 
 			// convert % durations to 1/ticks
-			var perTicks = 1.0 / (double)totalDuration.Ticks;
+			var perTicks = 1.0 / totalDuration.Ticks;
 
 			var status = new StringBuilder();
 			for ( int pi = 0; pi < decoded.Count; ++pi ) {
@@ -226,8 +225,8 @@ namespace TranscribeFile.ViewModels {
 				status.Append( filename );
 				status.Append( "…" );
 
-				double percentStart = (double)decoded[pi].start.Ticks * perTicks;
-				double percentLength = (double)decoded[pi].length.Ticks * perTicks;
+				double percentStart = decoded[pi].start.Ticks * perTicks;
+				double percentLength = decoded[pi].length.Ticks * perTicks;
 				progress.fileStarting( percentStart, percentLength, status.ToString() );
 
 				try {

@@ -225,8 +225,7 @@ namespace TranscribeFile.ViewModels
             EngineCommon.Views.SegmentAutoScroll.addingItem(this);
             // Relies on addCurrentSegment having been posted earlier, so the last item is the live
             // segment.
-            int i = unchecked(segments.Count - 1);
-            segments[i] = immutable;
+            segments[segments.Count - 1] = immutable;
         }
 
         public FileProgressVM fileProgress { get; }

@@ -57,9 +57,9 @@ namespace TranscribeFile.ViewModels
         {
             // Casts assume the engine options came from createEngineOptions and the file options
             // are Whisper ones.
-            WhisperOptions eff = (WhisperOptions)fileOptions;
-            Options self = (Options)optionsOrNull!;
-            transcribe.whisper.transcribeFile(ref eff.options, path, this, self.options);
+            WhisperOptions whisperOptions = (WhisperOptions)fileOptions;
+            Options engineOptions = (Options)optionsOrNull!;
+            transcribe.whisper.transcribeFile(ref whisperOptions.options, path, this, engineOptions.options);
         }
 
         private sealed class Options : iEngineOptions

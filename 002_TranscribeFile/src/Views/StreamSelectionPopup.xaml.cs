@@ -67,7 +67,7 @@ namespace TranscribeFile.Views {
 
 			// The value-changed handler stays attached until the combo box unloads, so a later
 			// ItemsSource change recomputes the minimum width.
-			if ( setComoboxMinWidth( combo ) ) return;
+			if ( setComboboxMinWidth( combo ) ) return;
 
 			// an ItemsSource wasn't assigned yet; wait until it is and then calculate the minimum width
 			var dpd = DependencyPropertyDescriptor.FromProperty( ItemsControl.ItemsSourceProperty,
@@ -80,11 +80,11 @@ namespace TranscribeFile.Views {
 
 		void itemsAssigned( object sender, System.EventArgs e ) {
 			if ( !( sender is ComboBox combo ) ) return;
-			setComoboxMinWidth( combo );
+			setComboboxMinWidth( combo );
 		}
 
 		// returns false when the control doesn't have an ItemsSource yet
-		bool setComoboxMinWidth( ComboBox combo ) {
+		bool setComboboxMinWidth( ComboBox combo ) {
 			if ( !( combo.ItemsSource is IEnumerable source ) ) return false;
 
 			double width = ViewUtils.maximumItemWidth( combo, toStrings( source ) );
