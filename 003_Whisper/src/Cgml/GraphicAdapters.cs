@@ -17,7 +17,7 @@ public readonly struct BackendInfoValues
     public readonly eGpuType gpuType;
     public readonly ShaderModel shaderModel;
     public readonly eOptionalFeatures optionalFeatures;
-    public readonly uint optionalFeatures1;
+    public readonly uint vulkanFeatures;
 }
 
 /// <summary>

@@ -13,7 +13,7 @@ namespace EngineCommon
         {
             // Exceptions must not cross into native code, so each callback returns the exception's
             // HRESULT instead. 0 reports success.
-            iGraphicAdaptersSink_native.resize rsi_Resize = (System.IntPtr _, int count) =>
+            iGraphicAdaptersSink_native.resize onResize = (System.IntPtr _, int count) =>
             {
                 try
                 {
@@ -25,7 +25,7 @@ namespace EngineCommon
                     return ex.HResult;
                 }
             };
-            iGraphicAdaptersSink_native.setItem rsi_SetItem = (System.IntPtr _, int idx, in AdapterDesc desc) =>
+            iGraphicAdaptersSink_native.setItem onSetItem = (System.IntPtr _, int idx, in AdapterDesc desc) =>
             {
                 try
                 {
@@ -38,7 +38,7 @@ namespace EngineCommon
                 }
             };
             // The array order follows the interface's method order: resize, then setItem.
-            return [rsi_Resize, rsi_SetItem];
+            return [onResize, onSetItem];
         }
         internal static iGraphicAdaptersSink? toManaged(System.IntPtr nativePointer, bool attach)
         {

@@ -43,8 +43,8 @@ namespace EngineCommon
             else key.deleteValue("adapterType");
 
             if(options.config.bitcasts != default)
-                key.setDword("amdFp16Bitcast", (byte)options.config.bitcasts);
-            else key.deleteValue("amdFp16Bitcast");
+                key.setDword(Names.bitcast, (byte)options.config.bitcasts);
+            else key.deleteValue(Names.bitcast);
 
             if(options.config.flags != 0)
                 key.setDword(Names.flags, options.config.flags);
@@ -52,7 +52,7 @@ namespace EngineCommon
 
             // Marks the backend config as user-chosen; loadComputePrefs reads backend, queue,
             // shader model, bitcast and flags only when this is true.
-            key.setBool("customPrefs", true);
+            key.setBool(Names.custom, true);
         }
 
         /// <summary>
@@ -78,11 +78,11 @@ namespace EngineCommon
                 key.setDword("adapterType", (byte)adapterType);
             else key.deleteValue("adapterType");
 
-            key.deleteValue("amdFp16Bitcast");
+            key.deleteValue(Names.bitcast);
 
             key.deleteValue(Names.flags);
 
-            key.setBool("customPrefs", false);
+            key.setBool(Names.custom, false);
         }
 
         // If there are no saved preferences,
@@ -101,7 +101,7 @@ namespace EngineCommon
 
             // Without customPrefs only adapter, performance mode and adapter type are loaded;
             // configValid false tells the caller to ignore options.config.
-            if(!key.getBool("customPrefs"))
+            if(!key.getBool(Names.custom))
             {
                 options.configValid = false;
                 return true;
@@ -115,7 +115,7 @@ namespace EngineCommon
             // A stored shader model outside the valid range is dropped and the default is kept.
             if(key.getDword(Names.sm) is int sm && ShaderModel.inRange(sm))
                 shaderModel = new ShaderModel((byte)sm);
-            var bitcast = key.getEnum<Options.AmdFp16Bitcast>("amdFp16Bitcast") ?? default;
+            var bitcast = key.getEnum<Options.AmdFp16Bitcast>(Names.bitcast) ?? default;
             ushort shaderFlags = 0;
             // Flags are taken only when they fit in 16 bits: 0x1234 is kept, while 0x10000 or a
             // negative value leaves 0.

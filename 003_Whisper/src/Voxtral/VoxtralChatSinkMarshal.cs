@@ -15,7 +15,7 @@ namespace Voxtral
         /// </summary>
         static Delegate[] managedDelegates(iVoxtralChatSink obj)
         {
-            iVoxtralChatSink_native.stateChanged a =
+            iVoxtralChatSink_native.stateChanged stateChanged_deleg =
                 (nint _, global::EngineCommon.eGameChatState newState, string why) =>
                 {
                     // Exceptions must not cross into native code, so each callback turns a managed
@@ -30,7 +30,7 @@ namespace Voxtral
                         return e.HResult;
                     }
                 };
-            iVoxtralChatSink_native.onNewText b =
+            iVoxtralChatSink_native.onNewText onNewText_deleg =
                 (nint _, in GameChatWindowInterop metadata, string text) =>
                 {
                     try
@@ -43,7 +43,7 @@ namespace Voxtral
                         return e.HResult;
                     }
                 };
-            iVoxtralChatSink_native.onNewToken c =
+            iVoxtralChatSink_native.onNewToken onNewToken_deleg =
                 (nint _) =>
                 {
                     try
@@ -56,8 +56,7 @@ namespace Voxtral
                         return e.HResult;
                     }
                 };
-            Delegate[] delegates = [a, b, c];
-            return delegates;
+            return [stateChanged_deleg, onNewText_deleg, onNewToken_deleg];
         }
 
         /// <summary>

@@ -70,8 +70,7 @@ namespace Whisper
 		int iSegmentWords.framesTime ( int rel )
 		{
 			// Same absolute position as time(), but in raw units with no scaling.
-			var glob = seek + rel;
-			return glob;
+			return seek + rel;
 		}
 
 		string iSegmentWords.text ( int index ) => Encoding.UTF8.GetString(wordText(index).Span);
@@ -82,9 +81,7 @@ namespace Whisper
 
 		bool iSegmentWords.isLastWord ( int index )
 		{
-			var last = length - 1;
-			var latest = index == last;
-			return latest;
+			return index == length - 1;
 		}
 	}
 }

@@ -39,7 +39,7 @@ namespace Whisper
 
 		public static string lookupLanguageName ( this iWhisperTranscribe wt, string code )
 		{
-			var found = (string)null!;
+			string found = null!;
 
 			var ps = new pfnSupportedLanguage(
 				( string id, string name, nint pv ) =>

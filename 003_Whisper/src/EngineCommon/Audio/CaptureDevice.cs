@@ -10,16 +10,16 @@ namespace EngineCommon.Audio
 
 		static Delegate[] managedDelegates(iCaptureDeviceSink obj)
 		{
-			var pfnResize = new iCaptureDeviceSink_native.resize(oc);
-			var pfnSetItem = new iCaptureDeviceSink_native.setItem(od);
+			var pfnResize = new iCaptureDeviceSink_native.resize(onResize);
+			var pfnSetItem = new iCaptureDeviceSink_native.setItem(onSetItem);
 			// Delegate order must match the native vtable order: resize, then setItem.
 			return new Delegate[] { pfnResize, pfnSetItem };
-			int oc(IntPtr m, int count)
+			int onResize(IntPtr m, int count)
 			{
 				// Exceptions must not cross into native code, so they are returned as HRESULTs.
 				try { obj.resize(count); return 0; } catch (Exception fail) { return fail.HResult; }
 			}
-			int od(IntPtr m, int idx, in CaptureDevice dev)
+			int onSetItem(IntPtr m, int idx, in CaptureDevice dev)
 			{
 				try { obj.setItem(idx, dev); return 0; } catch (Exception fail) { return fail.HResult; }
 			}

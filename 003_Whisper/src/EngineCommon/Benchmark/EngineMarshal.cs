@@ -23,7 +23,7 @@ namespace EngineCommon.Benchmark
                 {
                     // Returns 0 when cancel is requested and 1 to continue; inverting this flips
                     // the meaning for the engine.
-                    return !obj.shouldCancel() ? (int)1 : (int)0;
+                    return !obj.shouldCancel() ? 1 : 0;
                 }
                 catch (Exception ex)
                 {
@@ -35,7 +35,7 @@ namespace EngineCommon.Benchmark
                 try
                 {
                     obj.testStarting(in test);
-                    return (int)0;
+                    return 0;
                 }
                 catch (Exception ex)
                 {
@@ -47,7 +47,7 @@ namespace EngineCommon.Benchmark
                 try
                 {
                     obj.progressTestUpdate(in test, progress);
-                    return (int)0;
+                    return 0;
                 }
                 catch (Exception ex)
                 {
@@ -59,7 +59,7 @@ namespace EngineCommon.Benchmark
                 try
                 {
                     obj.testCompleted(in result);
-                    return (int)0;
+                    return 0;
                 }
                 catch (Exception ex)
                 {
@@ -71,7 +71,7 @@ namespace EngineCommon.Benchmark
                 try
                 {
                     obj.testFailed(in test, hr, why);
-                    return (int)0;
+                    return 0;
                 }
                 catch (Exception ex)
                 {
@@ -83,7 +83,7 @@ namespace EngineCommon.Benchmark
                 try
                 {
                     obj.benchmarkThermalReset(remainingTest);
-                    return (int)0;
+                    return 0;
                 }
                 catch (Exception ex)
                 {
@@ -95,7 +95,7 @@ namespace EngineCommon.Benchmark
                 try
                 {
                     obj.benchmarkStarting(gpuName, in gpuInfo, modelName, modelType);
-                    return (int)0;
+                    return 0;
                 }
                 catch (Exception ex)
                 {
@@ -107,7 +107,7 @@ namespace EngineCommon.Benchmark
                 try
                 {
                     obj.backendInfo(in backendInfo);
-                    return (int)0;
+                    return 0;
                 }
                 catch (Exception ex)
                 {
@@ -119,7 +119,7 @@ namespace EngineCommon.Benchmark
                 try
                 {
                     obj.plannedTests(rsi, length);
-                    return (int)0;
+                    return 0;
                 }
                 catch (Exception ex)
                 {
@@ -131,7 +131,7 @@ namespace EngineCommon.Benchmark
                 try
                 {
                     obj.benchmarkComplete();
-                    return (int)0;
+                    return 0;
                 }
                 catch (Exception ex)
                 {
@@ -143,7 +143,7 @@ namespace EngineCommon.Benchmark
                 try
                 {
                     obj.benchmarkFailed(hr, why);
-                    return (int)0;
+                    return 0;
                 }
                 catch (Exception ex)
                 {

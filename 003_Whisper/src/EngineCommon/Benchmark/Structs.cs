@@ -42,7 +42,7 @@ namespace EngineCommon.Benchmark
         public readonly Cgml.eGpuType gpuType;
         public readonly Cgml.ShaderModel shaderModel;
         public readonly Cgml.eOptionalFeatures optionalFeatures;
-        public readonly uint optionalFeatures1;
+        public readonly uint vulkanFeatures;
         public readonly EngineCommon.Options.ShaderModelFlags shaderModels;
         public readonly EngineCommon.Options.BackendMiscFlags miscFlags;
     }

@@ -57,7 +57,7 @@ namespace EngineCommon.Stats
                 try
                 {
                     obj.statsUpdated(in stats);
-                    return (int)0;
+                    return 0;
                 }
                 catch (Exception ex)
                 {

@@ -1,11 +1,11 @@
 using System.Linq;
 
 namespace EngineCommon.ViewModels {
-using Enabled = Options.AmdFp16Bitcast;
+using Options;
 public sealed class AmdBitcastVM: PropertyChangedBase {
 	readonly string notApplicable;
 	readonly object[] disabledItems;
-	readonly EnumItem<Enabled>[] enabledItems;
+	readonly EnumItem<AmdFp16Bitcast>[] enabledItems;
 	readonly iPrefsReset prefsReset;
 	byte updating;
 
@@ -17,7 +17,7 @@ public sealed class AmdBitcastVM: PropertyChangedBase {
 		set {
 			// Writes from the combo box are ignored while setEnabled swaps the item list, so the
 			// list change cannot overwrite desiredValue.
-			if( updating==0 && enabled && value is EnumItem<Enabled> item )
+			if( updating==0 && enabled && value is EnumItem<AmdFp16Bitcast> item )
 				desiredValue = item.value;
 			prefsReset.updateCurrent();
 		}
@@ -34,7 +34,7 @@ public sealed class AmdBitcastVM: PropertyChangedBase {
 		return enabledItems.First(i => i.value==desiredValue);
 	}
 
-	internal Enabled desiredValue { get; private set; }
+	internal AmdFp16Bitcast desiredValue { get; private set; }
 
 	internal void setEnabled(bool enabled) {
 		if( this.enabled==enabled )
@@ -52,14 +52,14 @@ public sealed class AmdBitcastVM: PropertyChangedBase {
 		}
 	}
 
-	internal void reset(Enabled desiredValue = Enabled.Auto) {
+	internal void reset(AmdFp16Bitcast desiredValue = AmdFp16Bitcast.Auto) {
 		this.desiredValue = desiredValue;
 		NotifyOfPropertyChange(nameof(selectedItem));
 	}
 
 	internal AmdBitcastVM(iPrefsReset prefsReset) {
 		this.prefsReset = prefsReset;
-		enabledItems = EnumItem<Enabled>.reflect();
+		enabledItems = EnumItem<AmdFp16Bitcast>.reflect();
 		notApplicable = "Not applicable";
 		disabledItems = [notApplicable];
 	}

@@ -16,7 +16,7 @@ static class BackendDesc {
 		if( info.optionalFeatures!=0 )
 			sb.AppendFormat("\nOptional features: {0}", info.optionalFeatures);
 		if( info.backend==GpuBackend.Vulkan )
-			sb.AppendFormat("\nVulkan: {0}", new Cgml.VK.OptionalFeatures(info.optionalFeatures1));
+			sb.AppendFormat("\nVulkan: {0}", new Cgml.VK.OptionalFeatures(info.vulkanFeatures));
 
 		var model = caps.modelInfo;
 		if( model ) {

@@ -22,16 +22,16 @@ internal sealed class CrashDumpVM: PropertyChangedBase {
 		public DumpStats(int total, int uploaded) {
 			this.total = total;
 			this.uploaded = uploaded;
-			string backend = MiscUtils.pluralString(total, "crash dump");
+			string dumps = MiscUtils.pluralString(total, "crash dump");
 			string sfx;
 			// Label suffix: none when every dump is uploaded, ", local" when none are, otherwise
 			// the count of pending ones; with 5 dumps and 2 uploaded it reads ", 3 new".
 			if( anyPending ) sfx = ( uploaded == 0 ) ? ", local" : $", {total - uploaded} new"; else sfx = string.Empty;
-			label = backend + sfx;
+			label = dumps + sfx;
 			// Unlike the label, the tooltip always gets a suffix, so a fully uploaded set reads
 			// "…, uploaded".
 			if( anyPending ) sfx = ( uploaded == 0 ) ? ", stored locally" : $", {total - uploaded} newly saved"; else sfx = ", uploaded";
-			tooltip = backend + sfx;
+			tooltip = dumps + sfx;
 		}
 	}
 

@@ -47,9 +47,9 @@ namespace EngineCommon.ViewModels
             }
             catch { }
 
-            var tcs = client.DownloadStringTaskAsync("http://downloads.example/speech2text/latest.txt");
+            var task = client.DownloadStringTaskAsync("http://downloads.example/speech2text/latest.txt");
             cancel.ThrowIfCancellationRequested();
-            return (await tcs, false);
+            return (await task, false);
         }
 
         public static async Task<LatestVersion> queryLatest(CancellationToken cancel)

@@ -20,10 +20,10 @@ namespace EngineCommon.ViewModels
         {
             var frame = new DispatcherFrame();
             Dispatcher.CurrentDispatcher.BeginInvoke(
-                DispatcherPriority.Background, new DispatcherOperationCallback(ev), frame);
+                DispatcherPriority.Background, new DispatcherOperationCallback(exitFrame), frame);
             Dispatcher.PushFrame(frame);
         }
-        internal static object ev(object f) { ((DispatcherFrame)f).Continue = false; return null; }
+        internal static object exitFrame(object f) { ((DispatcherFrame)f).Continue = false; return null; }
 
         private static Impl task;
 

@@ -13,9 +13,9 @@ namespace EngineCommon.Views {
         /// opening the folder is shown to the user instead of escaping the handler.
         /// </summary>
         private void openFolder_Click(object sender, RoutedEventArgs e) {
-            ViewModels.DisableCrashDumpsVM xref = DataContext as ViewModels.DisableCrashDumpsVM;
+            ViewModels.DisableCrashDumpsVM vm = DataContext as ViewModels.DisableCrashDumpsVM;
             try {
-                xref?.openFolder();
+                vm?.openFolder();
             }
             catch (Exception ex) {
                 ViewUtils.reportFail(this, ex, "Operation failed");

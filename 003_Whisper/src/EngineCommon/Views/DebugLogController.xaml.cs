@@ -15,9 +15,9 @@ namespace EngineCommon.Views {
         /// reported rather than thrown out of the event handler.
         /// </summary>
         private void openLogs_Click(object sender, RoutedEventArgs e) {
-            ViewModels.DebugLogVM xref = DataContext as ViewModels.DebugLogVM;
+            ViewModels.DebugLogVM vm = DataContext as ViewModels.DebugLogVM;
             try {
-                xref?.openFolder();
+                vm?.openFolder();
             }
             catch (Exception ex) {
                 ViewUtils.reportFail(this, ex, "Operation failed");

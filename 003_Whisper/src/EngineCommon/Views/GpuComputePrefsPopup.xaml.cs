@@ -11,8 +11,8 @@ namespace EngineCommon.Views {
         /// model counts as failure.
         /// </summary>
         private void ok_click(object sender, System.Windows.RoutedEventArgs e) {
-            GpuComputePrefsVM xref = DataContext as GpuComputePrefsVM;
-            DialogResult = xref?.savePreferences() ?? false;
+            GpuComputePrefsVM vm = DataContext as GpuComputePrefsVM;
+            DialogResult = vm?.savePreferences() ?? false;
         }
 
         private void cancel_click(object sender, System.Windows.RoutedEventArgs e) {
@@ -34,8 +34,8 @@ namespace EngineCommon.Views {
         /// Goes through the text box, whose binding sets the value and updates the buttons.
         /// </summary>
         private void stepQueueDepth(int delta) {
-            if (DataContext is GpuComputePrefsVM xref)
-                tbQueueDepth.Text = (xref.queueDepth.display + delta).ToString();
+            if (DataContext is GpuComputePrefsVM vm)
+                tbQueueDepth.Text = (vm.queueDepth.display + delta).ToString();
         }
 
         private void reset_click(object sender, System.Windows.RoutedEventArgs e) {

@@ -64,9 +64,7 @@ namespace EngineCommon.Views
 			char c1 = checked((char)hi);
 			char c2 = (char)lo;
 
-			string retVal = new string(new char[] { c1, c2 });
-
-			return retVal;
+			return new string(new char[] { c1, c2 });
 		}
 
 		public static void reportFail(DependencyObject view, Exception fail, string title, string extra = null)

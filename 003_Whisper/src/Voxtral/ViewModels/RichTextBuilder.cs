@@ -205,8 +205,7 @@ namespace Voxtral.ViewModels
             }
             if (value is TextViewPrefs)
             {
-                TextViewPrefs valueA = (TextViewPrefs)value;
-                return valueA;
+                return (TextViewPrefs)value;
             }
             return null;
         }
@@ -222,12 +221,12 @@ namespace Voxtral.ViewModels
             // scratch.
             if (inlines.Count <= textStrings.Count)
             {
-                TextViewPrefs? viewPrefs2 = lookupViewPrefs(textBlock);
-                if (viewPrefs != viewPrefs2)
+                TextViewPrefs? cachedPrefs = lookupViewPrefs(textBlock);
+                if (viewPrefs != cachedPrefs)
                 {
                     // When the preferences change, the new ones are remembered and the existing
                     // runs are cleared, since their formatting is out of date.
-                    viewPrefsCache.AddOrUpdate(textBlock, (object)viewPrefs);
+                    viewPrefsCache.AddOrUpdate(textBlock, viewPrefs);
                 }
                 else
                 {
@@ -235,25 +234,25 @@ namespace Voxtral.ViewModels
                     {
                         return 0;
                     }
-                    int num = 0;
-                    bool flag = true;
+                    int index = 0;
+                    bool allMatch = true;
                     foreach (Inline item in inlines)
                     {
                         if (!(item is Run run))
                         {
-                            flag = false;
+                            allMatch = false;
                             break;
                         }
                         // Each existing run must match the word at the same position; one mismatch
                         // forces a full rebuild.
-                        if (run.Text != textStrings[num])
+                        if (run.Text != textStrings[index])
                         {
-                            flag = false;
+                            allMatch = false;
                             break;
                         }
-                        num = checked(num + 1);
+                        index = checked(index + 1);
                     }
-                    if (flag)
+                    if (allMatch)
                         return inlines.Count;
                 }
             }

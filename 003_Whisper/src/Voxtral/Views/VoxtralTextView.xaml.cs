@@ -47,9 +47,9 @@ public partial class VoxtralTextView : System.Windows.Controls.UserControl
 
 		loaded = false;
 	}
-	async void dataContextChanged( iTextSegmentVM? u )
+	async void dataContextChanged( iTextSegmentVM? segment )
 	{
-		if( currentSegment == u )
+		if( currentSegment == segment )
 			return;
 
 		// The unsubscribe is skipped when not loaded, because control_Unloaded has already removed
@@ -62,12 +62,12 @@ public partial class VoxtralTextView : System.Windows.Controls.UserControl
 
 		// Clear UI
 		textBlock.Inlines.Clear();
-		if( u == null )
+		if( segment == null )
 			return;
 
-		currentSegment = u;
+		currentSegment = segment;
 		if( loaded )
-			subscribe( u );
+			subscribe( segment );
 
 		// Render the text on a later dispatcher pass
 		try {
@@ -76,8 +76,8 @@ public partial class VoxtralTextView : System.Windows.Controls.UserControl
 			await System.Windows.Threading.Dispatcher.Yield( System.Windows.Threading.DispatcherPriority.Background );
 			// By this point the context may have changed again; only the segment still shown is
 			// rendered.
-			if( currentSegment == u )
-				segment_textUpdated( u );
+			if( currentSegment == segment )
+				segment_textUpdated( segment );
 		} catch( Exception err ) {
 			Cgml.Logger.Warning( "VoxtralTextView.dataContextChanged: " + err.Message.Trim() );
 		}

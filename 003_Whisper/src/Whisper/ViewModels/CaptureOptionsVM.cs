@@ -158,10 +158,10 @@ namespace Whisper.ViewModels {
 			}
 			if (key.getDouble(nameof(captureLatency)) is double dbl)
 				captureLatency = dbl;
-			if (key.getDouble(nameof(pastWindow)) is double dlb)
-				pastWindow = dlb;
-			if (key.getSingle(nameof(temperature)) is float spp)
-				temperature = spp;
+			if (key.getDouble(nameof(pastWindow)) is double savedPastWindow)
+				pastWindow = savedPastWindow;
+			if (key.getSingle(nameof(temperature)) is float savedTemperature)
+				temperature = savedTemperature;
 		}
 
 	}

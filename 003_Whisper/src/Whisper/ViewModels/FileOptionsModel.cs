@@ -29,7 +29,7 @@ namespace Whisper.ViewModels
 		{
 			var values = InputFileOptions.defaults();
 			// swap
-			values.tactic |= eTranscribeTactic.UseVoiceActivity | eTranscribeTactic.TemporalFallback;
+			values.tactic |= voiceActivityBits;
 			values.tactic &= ~eTranscribeTactic.VadSegments;
 			return values;
 		}
@@ -43,10 +43,10 @@ namespace Whisper.ViewModels
 				return values;
 
 			// no legacy mode
-			de( ref values, voiceActivityBits, !EngineCommon.RegistryExt.getBool( key, valLegacyMode ) );
+			setTactic( ref values, voiceActivityBits, !EngineCommon.RegistryExt.getBool( key, valLegacyMode ) );
 			// A missing value counts as true, so VAD segments are on unless turned off explicitly.
-			de( ref values, eTranscribeTactic.VadSegments, EngineCommon.RegistryExt.getBoolDefaultTrue( key, vadSegments ) );
-			de( ref values, eTranscribeTactic.WordFilters, EngineCommon.RegistryExt.getBool( key, wordFilters ) );
+			setTactic( ref values, eTranscribeTactic.VadSegments, EngineCommon.RegistryExt.getBoolDefaultTrue( key, vadSegments ) );
+			setTactic( ref values, eTranscribeTactic.WordFilters, EngineCommon.RegistryExt.getBool( key, wordFilters ) );
 			// Thresholds are stored as a byte; a stored DWORD above 255 throws OverflowException
 			// through checked.
 			if ( EngineCommon.RegistryExt.getDword( key, vadThresholdSeek ) is int vadSeek )
@@ -81,7 +81,7 @@ namespace Whisper.ViewModels
 		/// Sets or clears the given tactic bits; clearing goes through byte, so only the low eight
 		/// bits of tactic are kept.
 		/// </summary>
-		internal static void de( ref InputFileOptions options, eTranscribeTactic bit, bool val )
+		internal static void setTactic( ref InputFileOptions options, eTranscribeTactic bit, bool val )
 		{
 			if ( val )
 				options.tactic |= bit;

@@ -183,7 +183,6 @@ namespace Whisper.ViewModels
 			EngineCommon.RegistryExt.setString( key, "captureEndpoint", selectedCaptureSource.endpoint );
 			EngineCommon.RegistryExt.setLanguage( key, selectedLanguage?.id ?? "en" );
 			EngineCommon.RegistryExt.setBool( key, "translate", multilingual && translateChecked );
-			EngineCommon.RegistryExt.setDword( key, "captureBackend", (int)selectedCaptureSource.backend );
 			// store milliseconds in the registry
 			saveMilliseconds( "minimumDuration", minimumDuration );
 			saveMilliseconds( "maximumDuration", maximumDuration );

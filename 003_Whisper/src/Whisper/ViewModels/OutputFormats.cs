@@ -74,7 +74,7 @@ internal class HtmlBuilder : iRichTextBuilderImpl, iRichTextBuilder
 				case '\r':
 					break;
 
-				case (char) 0x0A:       // '\n'
+				case '\n':
 					sb.Append ("\r\n");
 					break;
 
@@ -232,11 +232,11 @@ internal sealed class RtfBuilder : iRichTextBuilderImpl, iRichTextBuilder
 				case '\r':
 					break;
 
-				case (char) 0x0A:		// Newline, i.e. '\n'
+				case '\n':
 					sb.Append ("\\line ");
 					break;
 
-				case (char) 0x20:		// ' '
+				case ' ':
 					// Spaces are hex-escaped, so a space after a control word is not swallowed as
 					// its delimiter.
 					sb.Append("\\'20");

@@ -208,13 +208,13 @@ namespace Whisper.ViewModels
 		{
 			this.registryKey = registryKey;
 			this.owner = owner;
-			var cf = TokenFilterModel.load( registryKey );
-			wordFiltersVM = new LiveTokensFilterVM( in cf );
+			var filters = TokenFilterModel.load( registryKey );
+			wordFiltersVM = new LiveTokensFilterVM( in filters );
 			var main = TranscribeOptionsModel.defaults();
 			main.load( registryKey );
 			applyValues( in main );
-			var cg = FileOptionsModel.load( registryKey );
-			applyValues( in cg );
+			var file = FileOptionsModel.load( registryKey );
+			applyValues( in file );
 			// select saved tab index
 			if( registryKey.getDword( nameof( selectedTabIndex ) ) is int intval && intval >= 0 && intval < countTabs ) {
 				m_selectedTabIndex = intval;
@@ -367,7 +367,7 @@ namespace Whisper.ViewModels
 				// Either validation throws before anything is written, so an invalid transcribe
 				// page leaves the registry untouched.
 				transcribeValues().save( registryKey );
-				{ var value = fileOptions(); FileOptionsModel.save( in value, registryKey ); }
+				fileOptions().save( registryKey );
 			}
 			owner.optionsClosed();
 		}

@@ -29,7 +29,7 @@ namespace Whisper.ViewModels
 		/// <summary>
 		/// Byte probability is scaled so 255 maps to 1.0 and 0 to 0.0; e.g. 128 gives about 0.502.
 		/// </summary>
-		public WordFormatting( bool strike, byte prob ) { this.highlight = (float)prob * (1.0f / (float)byte.MaxValue); this.strike = strike; }
+		public WordFormatting( bool strike, byte prob ) { this.highlight = prob * (1.0f / byte.MaxValue); this.strike = strike; }
 	}
 
 	public static class WordDisplayUtils

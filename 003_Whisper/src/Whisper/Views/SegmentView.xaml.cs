@@ -46,10 +46,10 @@ namespace Whisper.Views
       loaded = false;
     }
 
-    private void dataContextChanged(iTextSegmentVM u)
+    private void dataContextChanged(iTextSegmentVM segment)
     {
       // Same segment: nothing to redraw or re-subscribe.
-      if (currentSegment == u) return;
+      if (currentSegment == segment) return;
 
       if (currentSegment != null)
       {
@@ -60,15 +60,15 @@ namespace Whisper.Views
         currentSegment = null;
       }
 
-      currentSegment = u;
-      if (u == null)
+      currentSegment = segment;
+      if (segment == null)
         return;
 
       // First render uses the owner's current prefs; later redraws come from viewPrefsUpdated.
-      u.makeText(textBlock.Inlines, u.owner.segmentViewPrefs);
+      segment.makeText(textBlock.Inlines, segment.owner.segmentViewPrefs);
 
       if (loaded)
-        subscribe(u);
+        subscribe(segment);
     }
 
     private void control_dataContextChanged(object sender, DependencyPropertyChangedEventArgs e)

@@ -58,7 +58,7 @@ namespace Whisper
 				try {
 					// The chosen index goes back through the out parameter, and the return value
 					// carries only success or an HRESULT.
-					_RetVal = obj.selectAudioTrack(tracks, tracksCount); ;
+					_RetVal = obj.selectAudioTrack(tracks, tracksCount);
 					return 0;
 				}
 				catch (Exception e) { _RetVal = 0; return e.HResult; }

@@ -73,7 +73,7 @@ namespace Whisper
 				try {
 					// The wrapper is created with an added reference, which passes ownership of it
 					// to the native caller.
-					_RetVal = Whisper.Capture.LiveTokensFilterMarshal.toNative(obj.liveFilter(), true); ;
+					_RetVal = Whisper.Capture.LiveTokensFilterMarshal.toNative(obj.liveFilter(), true);
 					return 0;
 				}
 				catch (Exception e) { _RetVal = 0; return e.HResult; }

@@ -16,13 +16,3 @@ public partial class CaptureOptionsView : UserControl {
         vm?.liveFilters?.reset();
     }
 }
-
-public partial class GameChatOptionsView : UserControl {
-    public GameChatOptionsView() {
-        InitializeComponent();
-    }
-    void resetTokenFilters_click(object sender, RoutedEventArgs e) {
-        var vm = (sender as FrameworkElement)?.DataContext as GameChatOptionsVM;
-        vm?.liveFilters?.reset();
-    }
-}
