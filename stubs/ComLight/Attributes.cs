@@ -1,4 +1,4 @@
-// Stand-in replacement for the ComLight interop library, written from its callers in 003_Whisper.
+// Stand-in replacement for the ComLight interop library, written from its callers in Whisper.
 using System;
 
 namespace ComLight
